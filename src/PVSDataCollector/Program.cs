@@ -31,6 +31,7 @@ namespace PVSDataCollector
             private static string p_CDFMonitorPath = "";
             private static string p_ConfigWizLogPath = "";
             private static string p_AdditionalConfigFilesPath = "";
+            private static string p_BNAbspath = "";
             private static string p_fileName = "";
             private static string p_destPath = "";
             private static string p_destFile = "";

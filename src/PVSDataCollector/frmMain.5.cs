@@ -389,6 +389,7 @@ namespace PVSDataCollector
               rtbStatus.AppendText("PVS Version: " + GlobalSystemInfoClass.g_pvsVersion.ToString() + Environment.NewLine);
               pbActivityIndicator.Visible = true;
               btnOK.Visible = false;
+              btnCancel.Visible = true;
 
               rtbStatus.AppendText("Starting..." + Environment.NewLine);
               rtbStatus.ScrollToCaret();

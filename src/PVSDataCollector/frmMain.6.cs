@@ -36,6 +36,25 @@ namespace PVSDataCollector
 			private static string p_RunningProcessesRptName				= "";
 			private static string p_SysInfoRptName						= "";
 			private static string p_PVSDBInfoRptName					= "";
+			private static string p_computerSystemId = "";
+			private static string p_manufacturer = "";
+			private static string p_model = "";
+			private static string p_operatingSystem = "";
+			private static string p_OSBuildNumber = "";
+			private static string p_OSArchitecture = "";
+			private static string p_domain = "";
+			private static string p_computerName = "";
+			private static string p_primaryOwnerName = "";
+			private static string p_OSLanguage = "";
+			private static string p_OSServicePackMajorVersion = "";
+			private static string p_OSServicePackMinorVersion = "";
+			private static string p_CPUArchitecture = "";
+			private static string p_CPUClockSpeed = "";
+			private static string p_CPUDeviceID = "";
+			private static string p_CPUName = "";
+			private static string p_CPUNumberOfCores = "";
+			private static string p_CPUNumberOfLogicalProcessors = "";
+			private static string p_BIOSVersion = "";
 			
 			
 			/// <summary>
@@ -108,6 +127,101 @@ namespace PVSDataCollector
 				get { return p_PVSDBInfoRptName; }
 				set { p_PVSDBInfoRptName = value; }
 			}
+			public static string g_computerSystemId
+			{
+				get { return p_computerSystemId; }
+				set { p_computerSystemId = value; }
+			}
+			public static string g_manufacturer
+			{
+				get { return p_manufacturer; }
+				set { p_manufacturer = value; }
+			}
+			public static string g_model
+			{
+				get { return p_model; }
+				set { p_model = value; }
+			}
+			public static string g_operatingSystem
+			{
+				get { return p_operatingSystem; }
+				set { p_operatingSystem = value; }
+			}
+			public static string g_OSBuildNumber
+			{
+				get { return p_OSBuildNumber; }
+				set { p_OSBuildNumber = value; }
+			}
+			public static string g_OSArchitecture
+			{
+				get { return p_OSArchitecture; }
+				set { p_OSArchitecture = value; }
+			}
+			public static string g_domain
+			{
+				get { return p_domain; }
+				set { p_domain = value; }
+			}
+			public static string g_computerName
+			{
+				get { return p_computerName; }
+				set { p_computerName = value; }
+			}
+			public static string g_primaryOwnerName
+			{
+				get { return p_primaryOwnerName; }
+				set { p_primaryOwnerName = value; }
+			}
+			public static string g_OSLanguage
+			{
+				get { return p_OSLanguage; }
+				set { p_OSLanguage = value; }
+			}
+			public static string g_OSServicePackMajorVersion
+			{
+				get { return p_OSServicePackMajorVersion; }
+				set { p_OSServicePackMajorVersion = value; }
+			}
+			public static string g_OSServicePackMinorVersion
+			{
+				get { return p_OSServicePackMinorVersion; }
+				set { p_OSServicePackMinorVersion = value; }
+			}
+			public static string g_CPUArchitecture
+			{
+				get { return p_CPUArchitecture; }
+				set { p_CPUArchitecture = value; }
+			}
+			public static string g_CPUClockSpeed
+			{
+				get { return p_CPUClockSpeed; }
+				set { p_CPUClockSpeed = value; }
+			}
+			public static string g_CPUDeviceID
+			{
+				get { return p_CPUDeviceID; }
+				set { p_CPUDeviceID = value; }
+			}
+			public static string g_CPUName
+			{
+				get { return p_CPUName; }
+				set { p_CPUName = value; }
+			}
+			public static string g_CPUNumberOfCores
+			{
+				get { return p_CPUNumberOfCores; }
+				set { p_CPUNumberOfCores = value; }
+			}
+			public static string g_CPUNumberOfLogicalProcessors
+			{
+				get { return p_CPUNumberOfLogicalProcessors; }
+				set { p_CPUNumberOfLogicalProcessors = value; }
+			}
+			public static string g_BIOSVersion
+			{
+				get { return p_BIOSVersion; }
+				set { p_BIOSVersion = value; }
+			}
 			
 			public GlobalSystemInfoClass()
 			{
@@ -148,6 +262,11 @@ namespace PVSDataCollector
 			{
 				get { return p_AdditionalConfigFilesPath; }
 				set { p_AdditionalConfigFilesPath = value; }
+			}
+			public static string g_BNAbspath
+			{
+				get { return p_BNAbspath; }
+				set { p_BNAbspath = value; }
 			}
 			public static string g_fileName
 			{
@@ -509,14 +628,23 @@ namespace PVSDataCollector
 
         void bgwCreatePVSVerFile_DoWork(object sender, DoWorkEventArgs e)
         {
+			string directoryPath;
+			if (IsExist)
+				directoryPath = GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString();
+			else
+				directoryPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + @"\" + GlobalSystemInfoClass.g_hostName.ToString();
 
+			using (StreamWriter pvsVersionFile = new StreamWriter(directoryPath + @"\PVSVersion.csv"))
+			{
+				pvsVersionFile.WriteLine("PVSVersion");
+				pvsVersionFile.WriteLine(GlobalSystemInfoClass.g_pvsVersion.ToString());
+			}
         }
 
 
         void bgwCreatePVSVerFile_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The version-file worker does nothing, so this step only passes control on to the
-            // trace copy.
+            // PVSVersion.csv is written, so the chain goes on to the trace copy.
             bgwCopyNETTraceFile.RunWorkerAsync();
         }
         #endregion

@@ -58,6 +58,30 @@ namespace PVSDataCollector
         private System.ComponentModel.BackgroundWorker bgwCreateManifest;
         private System.ComponentModel.BackgroundWorker bgwGetAllSVCS;
         private System.ComponentModel.BackgroundWorker bgwGetRunningProcesses;
+        private System.Windows.Forms.Label lblSSDisplayName;
+        private System.Windows.Forms.Label lblSSsvcName;
+        private System.Windows.Forms.Label lblStartType;
+        private System.Windows.Forms.Label lblSSstatus;
+        private System.Windows.Forms.Label lblSSDelayedAutoStart;
+        private System.Windows.Forms.Label lblSSlogonAs;
+        private System.Windows.Forms.Label lblStSDisplayName;
+        private System.Windows.Forms.Label lblStSsvcName;
+        private System.Windows.Forms.Label lblStSstartType;
+        private System.Windows.Forms.Label lblStSstatus;
+        private System.Windows.Forms.Label lblStSDelayedAutoStart;
+        private System.Windows.Forms.Label lblStSlogonAs;
+        private System.Windows.Forms.Label lblTFTPDisplayName;
+        private System.Windows.Forms.Label lblTFTPsvcName;
+        private System.Windows.Forms.Label lblTFTPstartType;
+        private System.Windows.Forms.Label lblTFTPstatus;
+        private System.Windows.Forms.Label lblTFTPDelayedAutoStart;
+        private System.Windows.Forms.Label lblTFTPlogonAs;
+        private System.Windows.Forms.Label lblPVSTSBDisplayName;
+        private System.Windows.Forms.Label lblPVSTSBsvcName;
+        private System.Windows.Forms.Label lblPVSTSBstartType;
+        private System.Windows.Forms.Label lblPVSTSBstatus;
+        private System.Windows.Forms.Label lblPVSTSBDelayedAutoStart;
+        private System.Windows.Forms.Label lblPVSTSBlogonAs;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -113,6 +137,30 @@ namespace PVSDataCollector
             this.bgwCreateManifest = new System.ComponentModel.BackgroundWorker();
             this.bgwGetAllSVCS = new System.ComponentModel.BackgroundWorker();
             this.bgwGetRunningProcesses = new System.ComponentModel.BackgroundWorker();
+            this.lblSSDisplayName = new System.Windows.Forms.Label();
+            this.lblSSsvcName = new System.Windows.Forms.Label();
+            this.lblStartType = new System.Windows.Forms.Label();
+            this.lblSSstatus = new System.Windows.Forms.Label();
+            this.lblSSDelayedAutoStart = new System.Windows.Forms.Label();
+            this.lblSSlogonAs = new System.Windows.Forms.Label();
+            this.lblStSDisplayName = new System.Windows.Forms.Label();
+            this.lblStSsvcName = new System.Windows.Forms.Label();
+            this.lblStSstartType = new System.Windows.Forms.Label();
+            this.lblStSstatus = new System.Windows.Forms.Label();
+            this.lblStSDelayedAutoStart = new System.Windows.Forms.Label();
+            this.lblStSlogonAs = new System.Windows.Forms.Label();
+            this.lblTFTPDisplayName = new System.Windows.Forms.Label();
+            this.lblTFTPsvcName = new System.Windows.Forms.Label();
+            this.lblTFTPstartType = new System.Windows.Forms.Label();
+            this.lblTFTPstatus = new System.Windows.Forms.Label();
+            this.lblTFTPDelayedAutoStart = new System.Windows.Forms.Label();
+            this.lblTFTPlogonAs = new System.Windows.Forms.Label();
+            this.lblPVSTSBDisplayName = new System.Windows.Forms.Label();
+            this.lblPVSTSBsvcName = new System.Windows.Forms.Label();
+            this.lblPVSTSBstartType = new System.Windows.Forms.Label();
+            this.lblPVSTSBstatus = new System.Windows.Forms.Label();
+            this.lblPVSTSBDelayedAutoStart = new System.Windows.Forms.Label();
+            this.lblPVSTSBlogonAs = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.pbActivityIndicator)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.picBox1)).BeginInit();
             this.SuspendLayout();
@@ -271,6 +319,12 @@ namespace PVSDataCollector
         #endregion
 
         #region Constructor
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new frmMain());
+        }
+
         public frmMain()
         {
             InitializeComponent();

@@ -424,9 +424,7 @@ namespace PVSDataCollector
         /// </summary>
         public frmSOAPConn()
         {
-
-
-
+            GetSystemDrive();
 
             InitializeComponent();
             lblPVSConnStatus.Visible = false;
