@@ -76,6 +76,32 @@ namespace PvsSoapServer
                 row[at] = new KeyValuePair<string, string>(row[at].Key, field.Value);
         }
 
+        // Hands back the first part of all; the rest waits under the returned id (null when none).
+        private static string Split<T>(T[] all, int size, Dictionary<string, Queue<T[]>> waiting, out T[] first)
+        {
+            first = all.Take(size).ToArray();
+            if (all.Length <= size)
+                return null;
+            var rest = new Queue<T[]>();
+            for (int offset = size; offset < all.Length; offset += size)
+                rest.Enqueue(all.Skip(offset).Take(size).ToArray());
+            string id = Guid.NewGuid().ToString();
+            waiting[id] = rest;
+            return id;
+        }
+
+        private static MapiReturn Next<T>(Dictionary<string, Queue<T[]>> waiting, string id, out T[] part)
+        {
+            part = null;
+            Queue<T[]> rest;
+            if (id == null || !waiting.TryGetValue(id, out rest))
+                return Error(2, "Unknown nextGUID: " + id);
+            part = rest.Dequeue();
+            if (rest.Count == 0)
+                waiting.Remove(id);
+            return Ok();
+        }
+
         private KeyValuePair<string, string>[][] Select(string command, KeyValuePair<string, string>[] parameters, string sortField, bool ascending, string[] fields)
         {
             IEnumerable<Row> rows = tables[command].Where(r => Matches(r, parameters));
@@ -104,28 +130,13 @@ namespace PvsSoapServer
                 return UnknownCommand(command);
             KeyValuePair<string, string>[][] all = Select(command, parameters, sortField, ascending, fields);
             totalCount = all.Length;
-            records = all.Take(PAGE_SIZE).ToArray();
-            if (all.Length > PAGE_SIZE)
-            {
-                var rest = new Queue<KeyValuePair<string, string>[][]>();
-                for (int offset = PAGE_SIZE; offset < all.Length; offset += PAGE_SIZE)
-                    rest.Enqueue(all.Skip(offset).Take(PAGE_SIZE).ToArray());
-                nextGUID = Guid.NewGuid().ToString();
-                pages[nextGUID] = rest;
-            }
+            nextGUID = Split(all, PAGE_SIZE, pages, out records);
             return Ok();
         }
 
         public MapiReturn ExecuteGetNext(out KeyValuePair<string, string>[][] records, string nextGUID)
         {
-            records = null;
-            Queue<KeyValuePair<string, string>[][]> rest;
-            if (nextGUID == null || !pages.TryGetValue(nextGUID, out rest))
-                return Error(2, "Unknown nextGUID: " + nextGUID);
-            records = rest.Dequeue();
-            if (rest.Count == 0)
-                pages.Remove(nextGUID);
-            return Ok();
+            return Next(pages, nextGUID, out records);
         }
 
         public MapiReturn ExecuteAdd(out string resultId, string command, KeyValuePair<string, string>[] record)
@@ -208,31 +219,16 @@ namespace PvsSoapServer
             if (!stored.TryGetValue(command, out data))
                 return Error(3, "No data stored for command: " + command);
             totalLength = data.Length;
-            dataOut = data.Take(CHUNK_SIZE).ToArray();
-            if (data.Length > CHUNK_SIZE)
-            {
-                var rest = new Queue<byte[]>();
-                for (int offset = CHUNK_SIZE; offset < data.Length; offset += CHUNK_SIZE)
-                    rest.Enqueue(data.Skip(offset).Take(CHUNK_SIZE).ToArray());
-                nextGUID = Guid.NewGuid().ToString();
-                downloads[nextGUID] = rest;
-            }
+            nextGUID = Split(data, CHUNK_SIZE, downloads, out dataOut);
             return Ok();
         }
 
         public MapiReturn ExecuteRunByteArrayOutputNext(out byte[] dataOut, string nextGUID)
         {
-            dataOut = null;
-            Queue<byte[]> rest;
-            if (nextGUID == null || !downloads.TryGetValue(nextGUID, out rest))
-                return Error(2, "Unknown nextGUID: " + nextGUID);
-            dataOut = rest.Dequeue();
-            if (rest.Count == 0)
-                downloads.Remove(nextGUID);
-            return Ok();
+            return Next(downloads, nextGUID, out dataOut);
         }
 
-        // These command machines that are not here, so they are only acknowledged.
+        // These would command machines that are not here, so they are only acknowledged.
         public MapiReturn ExecuteRun(string command, KeyValuePair<string, string>[] parameters)
         {
             return Ok();
