@@ -35,7 +35,11 @@ done
 
 xvfb=""
 [ -n "$DISPLAY" ] || xvfb="xvfb-run -a"
+# The program opens windows from its worker threads, which Mono's WinForms is not safe for when
+# the threads run on several CPUs: it crashes or hangs now and then. So it runs pinned to one CPU,
+# the first of those this script may run on.
+cpu=$(taskset -pc $$ | sed 's/.*: *//; s/[-,].*//')
 cd "$work/program"
 MONO_IOMAP=all MONO_REGISTRY_PATH="$work/registry" SystemDrive="$work/systemdrive" temp="$work/temp" \
-    $xvfb mono PVSDataCollector.exe
+    $xvfb taskset -c "$cpu" mono PVSDataCollector.exe
 echo "Output: $work/program" >&2
