@@ -80,7 +80,12 @@ namespace PVSDataCollector.Tests
         /// <summary>The newest visible window whose name is exactly this.</summary>
         public string Window(string name, int seconds = 180)
         {
-            string found = Repo.Run("timeout", seconds + " xdotool search --sync --onlyvisible --name '^" + name + "$'", seconds + 5);
+            // xdotool's search may end early without a window (an X error when a window goes
+            // away while it searches): search again until the deadline.
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            string found = "";
+            for (int left = seconds; found == "" && left > 0; left = (int)Math.Ceiling((deadline - DateTime.Now).TotalSeconds))
+                found = Repo.Run("timeout", left + " xdotool search --sync --onlyvisible --name '^" + name + "$'", left + 5);
             Assert.False(found == "", "no window named " + name);
             return found.Split('\n').OrderBy(id => long.Parse(id)).Last();
         }
