@@ -97,9 +97,10 @@ namespace Obrotro.Common.HelperClasses
 
 
 
-      // Reaching here returns true whether or not the configuration call succeeded; the outcome is
-      // only written to the console.
-      return true;
+      NativeMethods.CloseServiceHandle(svc_handle);
+      NativeMethods.CloseServiceHandle(sc_handle);
+      // True only when the configuration call succeeded; a failure is also written to the console.
+      return changed;
     }
    
 
@@ -151,6 +152,7 @@ namespace Obrotro.Common.HelperClasses
            // nothing else here uses it.
            serviceInstalled = true;
         }
+        NativeMethods.CloseServiceHandle(serviceManagerHandle);
       }
       return serviceInstalled;
     }
@@ -180,11 +182,18 @@ namespace Obrotro.Common.HelperClasses
         ex.ToString();
         return false;
       }
-      // StartPending counts as running, so a service still starting is reported as running.
-      if ((scService.Status == ServiceControllerStatus.StartPending) ||
-      (scService.Status == ServiceControllerStatus.Running))
+      try
       {
-        return true;
+        // StartPending counts as running, so a service still starting is reported as running.
+        if ((scService.Status == ServiceControllerStatus.StartPending) ||
+        (scService.Status == ServiceControllerStatus.Running))
+        {
+          return true;
+        }
+      }
+      finally
+      {
+        scService.Dispose();
       }
       return false;
     }
@@ -208,9 +217,21 @@ namespace Obrotro.Common.HelperClasses
         ex.ToString();
         return false;
       }
-      if ((scService.Status == ServiceControllerStatus.Running))
+      try
       {
-        return true;
+        if ((scService.Status == ServiceControllerStatus.Running))
+        {
+          return true;
+        }
+      }
+      catch (InvalidOperationException ex)
+      {
+        ex.ToString();
+        return false;
+      }
+      finally
+      {
+        scService.Dispose();
       }
       return false;
     }
