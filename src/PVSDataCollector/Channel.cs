@@ -328,25 +328,27 @@ namespace PVSDataCollector
 
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REG);
-                if (regKey != null)
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(REG))
                 {
-                    // The registry value must be a DWORD. Any other type makes the cast throw, and
-                    // the catch then falls back to 120 seconds. Values are clamped to the range 30
-                    // to 60000 seconds.
-                    timeout = (int)regKey.GetValue("ConnectionTimeout", DEFAULT_CONNECTION_TIMEOUT);
-                    if (timeout < MIN_CONNECTION_TIMEOUT)
+                    if (regKey != null)
                     {
-                        timeout = MIN_CONNECTION_TIMEOUT;
+                        // The registry value must be a DWORD. Any other type makes the cast throw, and
+                        // the catch then falls back to 120 seconds. Values are clamped to the range 30
+                        // to 60000 seconds.
+                        timeout = (int)regKey.GetValue("ConnectionTimeout", DEFAULT_CONNECTION_TIMEOUT);
+                        if (timeout < MIN_CONNECTION_TIMEOUT)
+                        {
+                            timeout = MIN_CONNECTION_TIMEOUT;
+                        }
+                        if (timeout > MAX_CONNECTION_TIMEOUT)
+                        {
+                            timeout = MAX_CONNECTION_TIMEOUT;
+                        }
                     }
-                    if (timeout > MAX_CONNECTION_TIMEOUT)
+                    else
                     {
-                        timeout = MAX_CONNECTION_TIMEOUT;
+                        LogDebug(string.Format("can not open ConnectionTimeout registry key, default value will be used"));
                     }
-                }
-                else
-                {
-                    LogDebug(string.Format("can not open ConnectionTimeout registry key, default value will be used"));
                 }
             }
             catch (Exception)
@@ -364,11 +366,11 @@ namespace PVSDataCollector
             get
             {
                 // Reading this property reopens a missing or faulted channel, and that also
-                // restarts keep-alive. Only the hostname, port and protocol are reused, so a
-                // reopen connects without the Windows credentials.
+                // restarts keep-alive. The hostname, port, protocol and any stored Windows
+                // credentials are reused.
                 if ((channel_ == null || channel_.State == CommunicationState.Faulted) && hostname_ != null && port_ != 0)
                 {
-                    openChannel(hostname_, port_, protocol_);
+                    openChannel(hostname_, port_, protocol_, username, password, domain);
                 }
                 return channel_;
             }
@@ -386,7 +388,7 @@ namespace PVSDataCollector
                     if (channel_.State == CommunicationState.Faulted && hostname_ != null && port_ != 0)
                     {
                         closeChannelNotKeepAlive();
-                        openChannelNoKeepAlive(hostname_, port_, protocol_, null, null, null);
+                        openChannelNoKeepAlive(hostname_, port_, protocol_, username, password, domain);
                     }
                     return channel_;
                 }

@@ -63,9 +63,8 @@ namespace PVSDataCollector
         //connection class
         public static IChannel connect(string hostname, int port, ConnectProtocol protocol)
         {
-            // The opened channel is checked with a Version info call. On failure the channel is
-            // closed and null is returned. If openChannel returned non-zero, the channel is
-            // returned without that check.
+            // The opened channel is checked with a Version info call. If openChannel returned
+            // non-zero or the check fails, the channel is closed and null is returned.
             SoapChannel channel = new SoapChannel();
             int result = channel.openChannel(hostname, port, protocol);
             if (0 == result)
@@ -78,8 +77,10 @@ namespace PVSDataCollector
                     channel.closeChannel();
                     return null;
                 }
+                return channel;
             }
-            return channel;
+            channel.closeChannel();
+            return null;
         }
 
         //Returns just an IChannel interface because we don't want to expose the high level
@@ -100,8 +101,10 @@ namespace PVSDataCollector
                     channel.closeChannel();
                     return null;
                 }
+                return channel;
             }
-            return channel;
+            channel.closeChannel();
+            return null;
         }
 
         public override void LogError(string message)
