@@ -91,7 +91,6 @@ namespace PVSDataCollector
             this.btnPVSConn.TabIndex = 12;
             this.btnPVSConn.Text = "Connect";
             this.btnPVSConn.Click += new System.EventHandler(this.btnPVSConn_Click);
-            this.btnPVSConn.Enter += new System.EventHandler(this.btnPVSConn_Click);
             // 
             // btnDBCOnnCancel
             // 

@@ -238,7 +238,7 @@ namespace PVSDataCollector
                 }
                 set
                 {
-                    p_store = value;
+                    p_diskInventory = value;
                 }
             }
 
@@ -449,9 +449,9 @@ namespace PVSDataCollector
         }
 
         /// <summary>
-        /// The designer wires this handler to both Click and Enter of the Connect button, so it can
-        /// fire more than once per attempt. The IsBusy check keeps a second call from starting the
-        /// worker again while it runs.
+        /// Runs on a click of the Connect button, or Enter in a text box (the form's AcceptButton).
+        /// The IsBusy check keeps a second click from starting the worker again while it runs, and
+        /// Cancel is disabled until the form closes, so the form is not closed under the workers.
         /// </summary>
         private void btnPVSConn_Click(object sender, EventArgs e)
         {
@@ -460,6 +460,7 @@ namespace PVSDataCollector
 
             if (!bgwPVSConnect.IsBusy)
             {
+                btnDBCOnnCancel.Enabled = false;
                 //Run PVS subroutie
                 bgwPVSConnect.RunWorkerAsync();
             }
@@ -481,8 +482,10 @@ namespace PVSDataCollector
             // pvs_method.GetFrame(0) instead.
             System.Diagnostics.StackFrame pvs_frame = new System.Diagnostics.StackFrame();
 
-            //Hide elements not used during SOAP Connection
-            Invoke(new MethodInvoker(delegate { btnPVSConn.Enabled = false; tbPVSConnAdDomain.Enabled = false; tbPVSConnAdmin.Enabled = false; tbPVSConnPassword.Enabled = false; }));
+            //Hide elements not used during SOAP Connection, and read the credentials on the form's thread
+            string pvsAdmin = null, pvsPassword = null, pvsDomain = null;
+            Invoke(new MethodInvoker(delegate { btnPVSConn.Enabled = false; tbPVSConnAdDomain.Enabled = false; tbPVSConnAdmin.Enabled = false; tbPVSConnPassword.Enabled = false;
+                pvsAdmin = tbPVSConnAdmin.Text; pvsPassword = tbPVSConnPassword.Text; pvsDomain = tbPVSConnAdDomain.Text; }));
 
             //Create the directory under the ObrotroDiagnostics structure
             string PVSFileLocation = "";
@@ -532,15 +535,19 @@ namespace PVSDataCollector
             {
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Connecting to PVS DB via SOAP.");
                 // Connects to the local machine by host name, over TCP on the fixed port passed
-                // here. It uses the three text boxes as user name, password and domain. The text
-                // boxes are read from the worker thread, after they were disabled above.
-                pvs_proxy = SoapChannel.connect(localMachine, 54321, ConnectProtocol.PROTOCOL_TCP, tbPVSConnAdmin.Text, tbPVSConnPassword.Text, tbPVSConnAdDomain.Text);
+                // here. It uses the three text boxes as user name, password and domain, as read
+                // above.
+                pvs_proxy = SoapChannel.connect(localMachine, 54321, ConnectProtocol.PROTOCOL_TCP, pvsAdmin, pvsPassword, pvsDomain);
             }
-            catch
+            catch (Exception ex)
             {
-                // This logs the DoWorkEventArgs e, not an exception object, because the catch does
-                // not capture the exception.
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Error connecting to PVS DB ." + e);
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Error connecting to PVS DB ." + ex);
+            }
+            // Without a channel no table can be read: the worker stops here, and its completion
+            // reports the error.
+            if (pvs_proxy == null)
+            {
+                throw new InvalidOperationException("Error connecting to PVS DB.");
             }
             //Initilaize variables
             int row_count = 0;
@@ -568,8 +575,8 @@ namespace PVSDataCollector
 
             //Create TMP files that are dumped from SOAP CLI
             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Setting TMP file names.");
-            // Raw dump paths. bgwCSVCleanUp_DoWork reads each one with File.ReadAllLines and then
-            // deletes it, so every file named here must exist when cleanup runs.
+            // Raw dump paths. bgwCSVCleanUp_DoWork reads each one that exists with File.ReadAllLines
+            // and then deletes it; a table whose request failed has none.
             GlobalSOAPStringsClass.g_addomain_tmp = PVSFileLocation + @"\addomain.tmp";
             GlobalSOAPStringsClass.g_collection_tmp = PVSFileLocation + @"\collection.tmp";
             GlobalSOAPStringsClass.g_deviceinfo_tmp = PVSFileLocation + @"\deviceinfo.tmp";
@@ -625,7 +632,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in farmRow)
                         {
                             //Write each row under the selected header information
-                            farmFile.Write(columnData.Value.ToString() + ",");
+                            farmFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -673,7 +680,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in addomainRow)
                         {
                             //Write each row under the selected header information
-                            addomainFile.Write(columnData.Value.ToString() + ",");
+                            addomainFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -720,7 +727,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in collectionRow)
                         {
                             //Write each row under the selected header information
-                            collectionFile.Write(columnData.Value.ToString() + ",");
+                            collectionFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -770,7 +777,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in deviceinfoRow)
                         {
                             //Write each row under the selected header information
-                            deviceinfoFile.Write(columnData.Value.ToString() + ",");
+                            deviceinfoFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -818,7 +825,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in devicestatusRow)
                         {
                             //Write each row under the selected header information
-                            devicestatusFile.Write(columnData.Value.ToString() + ",");
+                            devicestatusFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -864,7 +871,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in diskinfoRow)
                         {
                             //Write each row under the selected header information
-                            diskinfoFile.Write(columnData.Value.ToString() + ",");
+                            diskinfoFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -911,7 +918,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in disklocatorRow)
                         {
                             //Write each row under the selected header information
-                            disklocatorFile.Write(columnData.Value.ToString() + ",");
+                            disklocatorFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
                     }
@@ -956,7 +963,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in serverRow)
                         {
                             //Write each row under the selected header information
-                            serverFile.Write(columnData.Value.ToString() + ",");
+                            serverFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -1002,7 +1009,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in serverinfoRow)
                         {
                             //Write each row under the selected header information
-                            serverinfoFile.Write(columnData.Value.ToString() + ",");
+                            serverinfoFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -1047,7 +1054,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in siteRow)
                         {
                             //Write each row under the selected header information
-                            siteFile.Write(columnData.Value.ToString() + ",");
+                            siteFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -1094,7 +1101,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in siteviewRow)
                         {
                             //Write each row under the selected header information
-                            siteviewFile.Write(columnData.Value.ToString() + ",");
+                            siteviewFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -1139,7 +1146,7 @@ namespace PVSDataCollector
                         foreach (KeyValuePair<string, string> columnData in storeRow)
                         {
                             //Write each row under the selected header information
-                            storeFile.Write(columnData.Value.ToString() + ",");
+                            storeFile.Write(Csv.Field(columnData.Value) + ",");
                         }
 
 
@@ -1161,20 +1168,27 @@ namespace PVSDataCollector
         }
         /// <summary>
         /// Cleanup starts only after the dump worker has finished, because it reads the .tmp files
-        /// that the dump writes. It also starts when DoWork ended in an exception.
+        /// that the dump writes. It also starts when DoWork ended in an exception, which is
+        /// reported first, so the tables written before the failure are kept.
         /// </summary>
         private void bgwPVSConnect_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new System.Diagnostics.StackTrace(0, true).GetFrame(0).GetMethod().ToString() + "PVS data collection failed: " + e.Error);
+                MessageBox.Show("PVS data collection failed: " + e.Error.Message, "PVS Connection");
+            }
+
             // BackgroundWorker runs cleanup on another thread. The form closes only in its
             // completion handler.
             bgwCSVCleanUp.RunWorkerAsync();
         }
 
         /// <summary>
-        /// For each table, this reads the .tmp file and writes each line with commas removed from
-        /// both ends to the final .csv, then deletes the .tmp file. Example: "name,id," becomes
-        /// "name,id". Trim also removes leading commas, so ",,x," becomes "x". File.ReadAllLines
-        /// throws if a .tmp file is missing.
+        /// For each table whose .tmp file was written, this reads the .tmp file and writes each line
+        /// without its one trailing comma to the final .csv, then deletes the .tmp file. Example:
+        /// "name,id," becomes "name,id", and ",x,," becomes ",x,". A table whose request failed has
+        /// no .tmp file, and no .csv.
         /// </summary>
         private void bgwCSVCleanUp_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -1184,242 +1198,278 @@ namespace PVSDataCollector
             //-----------------------------
             //FARM
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_farm_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_farm.ToString());
-
-            // The writer is closed explicitly below, before the .tmp file is deleted. An exception
-            // in the loop would leave the writer open.
-            StreamWriter farmTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_farm);
-            // ReadAllLines loads the whole file into memory before the loop starts.
-            foreach (string farmstr in File.ReadAllLines(GlobalSOAPStringsClass.g_farm_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_farm_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = farmstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_farm_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_farm.ToString());
 
-                farmTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                // The writer is closed explicitly below, before the .tmp file is deleted. An exception
+                // in the loop would leave the writer open.
+                StreamWriter farmTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_farm);
+                // ReadAllLines loads the whole file into memory before the loop starts.
+                foreach (string farmstr in File.ReadAllLines(GlobalSOAPStringsClass.g_farm_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = farmstr.EndsWith(",") ? farmstr.Remove(farmstr.Length - 1) : farmstr;
 
+                    farmTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+                // Closing flushes the trimmed CSV to disk before its source is deleted.
+                farmTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_farm_tmp);
             }
-            // Closing flushes the trimmed CSV to disk before its source is deleted.
-            farmTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_farm_tmp);
 
             //-----------------------------
             //ADDOMAIN
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_addomain_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_addomain.ToString());
-
-            // Same pattern as the farm table: trim each line into the .csv, close it, then delete
-            // the .tmp file.
-            StreamWriter addomainTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_addomain);
-            foreach (string addomainstr in File.ReadAllLines(GlobalSOAPStringsClass.g_addomain_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_addomain_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = addomainstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_addomain_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_addomain.ToString());
 
-                addomainTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                // Same pattern as the farm table: trim each line into the .csv, close it, then delete
+                // the .tmp file.
+                StreamWriter addomainTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_addomain);
+                foreach (string addomainstr in File.ReadAllLines(GlobalSOAPStringsClass.g_addomain_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = addomainstr.EndsWith(",") ? addomainstr.Remove(addomainstr.Length - 1) : addomainstr;
 
+                    addomainTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                addomainTrimmedWriter.Close();
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_addomain_tmp);
             }
-
-            addomainTrimmedWriter.Close();
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_addomain_tmp);
 
 
             //-----------------------------
             //COLLECTION
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_collection_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_collection.ToString());
-
-            StreamWriter collectionTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_collection);
-            foreach (string collectionstr in File.ReadAllLines(GlobalSOAPStringsClass.g_collection_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_collection_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = collectionstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_collection_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_collection.ToString());
 
-                collectionTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter collectionTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_collection);
+                foreach (string collectionstr in File.ReadAllLines(GlobalSOAPStringsClass.g_collection_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = collectionstr.EndsWith(",") ? collectionstr.Remove(collectionstr.Length - 1) : collectionstr;
 
+                    collectionTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                collectionTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_collection_tmp);
             }
-
-            collectionTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_collection_tmp);
             //-----------------------------
             //DEVICEINFO
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_deviceinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_deviceinfo.ToString());
-
-            StreamWriter deviceinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_deviceinfo);
-            foreach (string deviceinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_deviceinfo_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_deviceinfo_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = deviceinfostr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_deviceinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_deviceinfo.ToString());
 
-                deviceinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter deviceinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_deviceinfo);
+                foreach (string deviceinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_deviceinfo_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = deviceinfostr.EndsWith(",") ? deviceinfostr.Remove(deviceinfostr.Length - 1) : deviceinfostr;
 
+                    deviceinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                deviceinfoTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_deviceinfo_tmp);
             }
-
-            deviceinfoTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_deviceinfo_tmp);
 
             //-----------------------------
             //DEVICESTATUS
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_devicestatus_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_devicestatus.ToString());
-
-            StreamWriter devicestatusTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_devicestatus);
-            foreach (string devicestatusstr in File.ReadAllLines(GlobalSOAPStringsClass.g_devicestatus_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_devicestatus_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = devicestatusstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_devicestatus_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_devicestatus.ToString());
 
-                devicestatusTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter devicestatusTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_devicestatus);
+                foreach (string devicestatusstr in File.ReadAllLines(GlobalSOAPStringsClass.g_devicestatus_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = devicestatusstr.EndsWith(",") ? devicestatusstr.Remove(devicestatusstr.Length - 1) : devicestatusstr;
 
+                    devicestatusTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                devicestatusTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_devicestatus_tmp);
             }
-
-            devicestatusTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_devicestatus_tmp);
 
             //-----------------------------
             //DISKINFO
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_diskinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_diskinfo.ToString());
-
-            StreamWriter diskinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_diskinfo);
-            foreach (string diskinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_diskinfo_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_diskinfo_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = diskinfostr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_diskinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_diskinfo.ToString());
 
-                diskinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter diskinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_diskinfo);
+                foreach (string diskinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_diskinfo_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = diskinfostr.EndsWith(",") ? diskinfostr.Remove(diskinfostr.Length - 1) : diskinfostr;
 
+                    diskinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                diskinfoTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_diskinfo_tmp);
             }
-
-            diskinfoTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_diskinfo_tmp);
 
             //-----------------------------
             //DISKLOCATOR
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_disklocator_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_disklocator.ToString());
-
-            StreamWriter disklocatorTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_disklocator);
-            foreach (string disklocatorstr in File.ReadAllLines(GlobalSOAPStringsClass.g_disklocator_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_disklocator_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = disklocatorstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_disklocator_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_disklocator.ToString());
 
-                disklocatorTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter disklocatorTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_disklocator);
+                foreach (string disklocatorstr in File.ReadAllLines(GlobalSOAPStringsClass.g_disklocator_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = disklocatorstr.EndsWith(",") ? disklocatorstr.Remove(disklocatorstr.Length - 1) : disklocatorstr;
 
+                    disklocatorTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                disklocatorTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_disklocator_tmp);
             }
-
-            disklocatorTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_disklocator_tmp);
 
             //-----------------------------
             //SERVER
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_server_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_server.ToString());
-
-            StreamWriter serverTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_server);
-            foreach (string serverstr in File.ReadAllLines(GlobalSOAPStringsClass.g_server_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_server_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = serverstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_server_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_server.ToString());
 
-                serverTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter serverTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_server);
+                foreach (string serverstr in File.ReadAllLines(GlobalSOAPStringsClass.g_server_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = serverstr.EndsWith(",") ? serverstr.Remove(serverstr.Length - 1) : serverstr;
 
+                    serverTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                serverTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_server_tmp);
             }
-
-            serverTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_server_tmp);
 
             //-----------------------------
             //SERVERINFO
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_serverinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_serverinfo.ToString());
-
-            StreamWriter serverinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_serverinfo);
-            foreach (string serverinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_serverinfo_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_serverinfo_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = serverinfostr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_serverinfo_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_serverinfo.ToString());
 
-                serverinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter serverinfoTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_serverinfo);
+                foreach (string serverinfostr in File.ReadAllLines(GlobalSOAPStringsClass.g_serverinfo_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = serverinfostr.EndsWith(",") ? serverinfostr.Remove(serverinfostr.Length - 1) : serverinfostr;
 
+                    serverinfoTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                serverinfoTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_serverinfo_tmp);
             }
-
-            serverinfoTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_serverinfo_tmp);
 
             //-----------------------------
             //SITE
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_site_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_site.ToString());
-
-            StreamWriter siteTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_site);
-            foreach (string sitestr in File.ReadAllLines(GlobalSOAPStringsClass.g_site_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_site_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = sitestr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_site_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_site.ToString());
 
-                siteTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter siteTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_site);
+                foreach (string sitestr in File.ReadAllLines(GlobalSOAPStringsClass.g_site_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = sitestr.EndsWith(",") ? sitestr.Remove(sitestr.Length - 1) : sitestr;
 
+                    siteTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                siteTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_site_tmp);
             }
-
-            siteTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_site_tmp);
 
             //-----------------------------
             //SITEVIEW
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_siteview_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_siteview.ToString());
-
-            StreamWriter siteviewTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_siteview);
-            foreach (string siteviewstr in File.ReadAllLines(GlobalSOAPStringsClass.g_siteview_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_siteview_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = siteviewstr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_siteview_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_siteview.ToString());
 
-                siteviewTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                StreamWriter siteviewTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_siteview);
+                foreach (string siteviewstr in File.ReadAllLines(GlobalSOAPStringsClass.g_siteview_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = siteviewstr.EndsWith(",") ? siteviewstr.Remove(siteviewstr.Length - 1) : siteviewstr;
 
+                    siteviewTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                siteviewTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_siteview_tmp);
             }
-
-            siteviewTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_siteview_tmp);
 
             //-----------------------------
             //STORE
             //-----------------------------
-            Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_store_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_store.ToString());
-
-            // The store table is the last one in the same trim, close and delete sequence.
-            StreamWriter storeTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_store);
-            foreach (string storestr in File.ReadAllLines(GlobalSOAPStringsClass.g_store_tmp))
+            if (File.Exists(GlobalSOAPStringsClass.g_store_tmp))
             {
-                GlobalTrimmingClass.g_TrimmedContent = storestr.Trim(new char[] { ',' });
+                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Removing trailing commas from: " + GlobalSOAPStringsClass.g_store_tmp.ToString() + " and writing to: " + GlobalSOAPStringsClass.g_store.ToString());
 
-                storeTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+                // The store table is the last one in the same trim, close and delete sequence.
+                StreamWriter storeTrimmedWriter = new StreamWriter(GlobalSOAPStringsClass.g_store);
+                foreach (string storestr in File.ReadAllLines(GlobalSOAPStringsClass.g_store_tmp))
+                {
+                    GlobalTrimmingClass.g_TrimmedContent = storestr.EndsWith(",") ? storestr.Remove(storestr.Length - 1) : storestr;
 
+                    storeTrimmedWriter.WriteLine(GlobalTrimmingClass.g_TrimmedContent);
+
+                }
+
+                storeTrimmedWriter.Close();
+
+                //Delete the original file
+                File.Delete(GlobalSOAPStringsClass.g_store_tmp);
             }
-
-            storeTrimmedWriter.Close();
-
-            //Delete the original file
-            File.Delete(GlobalSOAPStringsClass.g_store_tmp);
 
 
         }
 
         /// <summary>
-        /// Runs after cleanup has finished, and closes the form. This ends the connect, dump and
-        /// trim sequence.
+        /// Runs after cleanup has finished, reports a cleanup that failed, and closes the form. This
+        /// ends the connect, dump and trim sequence.
         /// </summary>
         private void bgwCSVCleanUp_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -1429,6 +1479,11 @@ namespace PVSDataCollector
                 // The stack trace is taken inside the anonymous delegate, so the logged method
                 // name is the delegate's generated method.
                 System.Diagnostics.StackTrace pvs_method = new System.Diagnostics.StackTrace(0, true);
+                if (e.Error != null)
+                {
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Writing the PVS data files failed: " + e.Error);
+                    MessageBox.Show("Writing the PVS data files failed: " + e.Error.Message, "PVS Connection");
+                }
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Closing SOAP Connection."); 
             
                 // Close runs inside the invoked delegate on the form's thread.

@@ -1,8 +1,9 @@
 // Stand-in for the PVS SOAP server, which commands other machines and is not rebuilt here. It
 // hosts the ICommandSet contract over the default NetTcpBinding at
 // net.tcp://<host name>:<port>/pvs/mapi/commandset and answers from tables read at start from
-// tables/<command>.csv (a header line, then one row a line, no quoting). Commands that would act
-// on other machines are only acknowledged.
+// tables/<command>.csv (a header line, then one row a line; a field in double quotes may hold
+// commas, with a doubled double quote standing for one). Commands that would act on other
+// machines are only acknowledged.
 //
 // Usage: mono PvsSoapServer.exe [--port 54322] [--tables <folder>]
 using System;
@@ -11,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 using System.Threading;
 using SoapServer;
 
@@ -37,9 +39,15 @@ namespace PvsSoapServer
                 string[] lines = File.ReadAllLines(file).Where(l => l.Length > 0).ToArray();
                 string[] header = lines[0].Split(',');
                 tables[Path.GetFileNameWithoutExtension(file)] = lines.Skip(1)
-                    .Select(l => header.Zip(l.Split(','), (k, v) => new KeyValuePair<string, string>(k, v)).ToList())
+                    .Select(l => header.Zip(Fields(l), (k, v) => new KeyValuePair<string, string>(k, v)).ToList())
                     .ToList();
             }
+        }
+
+        private static IEnumerable<string> Fields(string line)
+        {
+            return Regex.Matches(line, "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)").Cast<Match>().Select(m => m.Groups[1].Value)
+                .Select(v => v.StartsWith("\"") ? v.Substring(1, v.Length - 2).Replace("\"\"", "\"") : v);
         }
 
         private static MapiReturn Ok()

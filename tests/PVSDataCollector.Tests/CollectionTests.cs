@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -104,6 +105,8 @@ namespace PVSDataCollector.Tests
                 Directory.Delete(Path.Combine(run.SystemDrive, "ProgramData", "Obrotro", "Provisioning Services", "Log"), true);
                 run.Start("6");
                 run.Window("Connect");
+                // Tabbing from the user name onto Connect only moves the focus; nothing is read.
+                Repo.Run("xdotool", "key Tab Tab Tab");
                 // The main window's Cancel is shown while the collection runs, beside the dialog's.
                 Assert.Equal(2, Repo.Run("xdotool", "search --onlyvisible --name '^Cancel$'").Split('\n').Length);
                 run.Click("Cancel");
@@ -126,11 +129,46 @@ namespace PVSDataCollector.Tests
                 run.Window("Connect");
                 Repo.Run("pkill", "-f PvsSoapServer.exe");
                 run.Click("Connect");
+                // The failed connection is reported, and no table is read.
+                run.Click("OK");
                 run.Finish();
 
-                // The dump stops at the first table; only the trimmed farm file is opened.
                 using (ZipFile zip = run.Bundle(run.Program))
-                    Assert.DoesNotContain(zip.Cast<ZipEntry>(), e => e.Name.Contains("/PVSData/") && e.Size > 0);
+                    Assert.DoesNotContain(zip.Cast<ZipEntry>(), e => e.Name.Contains("/PVSData/") && e.IsFile);
+            }
+        }
+
+        [Fact]
+        public void ATableThatFailsIsLeftOutAndTheOthersAreKept()
+        {
+            using (var run = new ProgramRun())
+            {
+                string tables = Repo.TempFolder();
+                foreach (string table in Directory.GetFiles(Tables).Where(t => !t.EndsWith("site.csv")))
+                    File.Copy(table, Path.Combine(tables, Path.GetFileName(table)));
+                run.Start("6");
+                run.Window("Connect");
+                Repo.Run("pkill", "-f PvsSoapServer.exe");
+                Repo.Run("sh", "-c \"while pgrep -f '[P]vsSoapServer.exe'; do sleep 0.2; done\"");
+                Process server = StandIn.Start(54322, tables);
+                try
+                {
+                    run.Click("Connect");
+                    run.Finish();
+                }
+                finally
+                {
+                    server.Kill();
+                    Directory.Delete(tables, true);
+                }
+
+                using (ZipFile zip = run.Bundle(run.Program))
+                {
+                    string[] written = zip.Cast<ZipEntry>().Where(e => e.Name.Contains("/PVSData/") && e.IsFile).Select(e => Path.GetFileName(e.Name)).ToArray();
+                    Assert.Equal(11, written.Length);
+                    Assert.DoesNotContain("site.csv", written);
+                    Assert.Equal(File.ReadAllLines(Path.Combine(Tables, "store.csv")), ProgramRun.Lines(zip, Host + "/PVSData/store.csv"));
+                }
             }
         }
     }

@@ -48,10 +48,11 @@ namespace PVSDataCollector.Tests
     /// <summary>The SOAP server stand-in, started on its own port.</summary>
     static class StandIn
     {
-        public static Process Start(int port)
+        public static Process Start(int port, string tables = null)
         {
             string exe = Path.Combine(Repo.Root, "stubs", "PvsSoapServer", "bin", "Debug", "net48", "PvsSoapServer.exe");
-            var info = new ProcessStartInfo("mono", "\"" + exe + "\" --port " + port) { UseShellExecute = false, RedirectStandardOutput = true };
+            string arguments = "\"" + exe + "\" --port " + port + (tables == null ? "" : " --tables \"" + tables + "\"");
+            var info = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true };
             Process server = Process.Start(info);
             Assert.Contains("listening", server.StandardOutput.ReadLine());
             return server;
