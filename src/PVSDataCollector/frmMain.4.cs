@@ -316,9 +316,7 @@ namespace PVSDataCollector
                             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tGetting BIOS information."); 
 
                             GlobalSystemInfoClass.g_BIOSVersion = (queryObj["Version"] == null ? "Version-NOT ON SYSTEM" : queryObj["Version"].ToString());
-                            // This uses Write, not WriteLine, so no line break follows the BIOS
-                            // row.
-                            g_swSysInfo.Write("BIOS Version" + "," + GlobalSystemInfoClass.g_BIOSVersion.ToString()); //write system info to log
+                            g_swSysInfo.WriteLine("BIOS Version" + "," + GlobalSystemInfoClass.g_BIOSVersion.ToString()); //write system info to log
 
                             //write a debugview message
                             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tFinished collecting System Information."); 
@@ -553,8 +551,8 @@ namespace PVSDataCollector
                     // last file copied.
                     GlobalServicesClass.g_destFile = Path.Combine(GlobalServicesClass.g_destPath, GlobalServicesClass.g_fileName);
                     
-                        // Use the Copy method to copy files from each directory to the destination directory
-                    File.Copy(s, GlobalServicesClass.g_destFile, true);
+                        // Copy each file to the destination directory, also one the service holds open
+                    CopySharedFile(s, GlobalServicesClass.g_destFile);
                 }
             }
             else // (!Directory.Exists(GlobalServicesClass.g_PVSLogPath))
@@ -697,6 +695,20 @@ namespace PVSDataCollector
                 fz.CommitUpdate();
                 fz.Close();
             }
+        }
+
+        /// <summary>
+        /// Copies a file that another writer may hold open, such as a log being written, over the
+        /// target, keeping its time. File.Copy refuses a file that is open for writing.
+        /// </summary>
+        static void CopySharedFile(string source, string target)
+        {
+            using (FileStream from = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+            using (FileStream to = new FileStream(target, FileMode.Create))
+            {
+                from.CopyTo(to);
+            }
+            File.SetLastWriteTimeUtc(target, File.GetLastWriteTimeUtc(source));
         }
 
         /// <summary>

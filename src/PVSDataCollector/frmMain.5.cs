@@ -427,20 +427,22 @@ namespace PVSDataCollector
             {
                 // The service key is read directly from the registry to find the install path, and
                 // this does not depend on the CDF flag.
-                RegistryKey CDFKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\CDFMonitor");
-                if (CDFKey != null)
+                using (RegistryKey CDFKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\CDFMonitor"))
                 {
+                    if (CDFKey != null)
+                    {
                     
-                    GlobalSystemInfoClass.g_IsCDFMIns = "1";
-                    // If the key exists but has no ImagePath value, GetValue returns null and the
-                    // ToString call throws into the catch below.
-                    GlobalServicesClass.g_CDFMonitorPath = CDFKey.GetValue("ImagePath").ToString();
-                    // This keeps everything before the executable name, which is the install
-                    // folder. For example, "C:\Tools\CDFMonitor.exe -svc" becomes "C:\Tools\". If
-                    // "CDFMonitor.exe" is not in ImagePath, IndexOf returns -1, Substring throws,
-                    // and control goes to the catch below.
-                    GlobalServicesClass.g_CDFMonitorPath = GlobalServicesClass.g_CDFMonitorPath.Substring(0, GlobalServicesClass.g_CDFMonitorPath.IndexOf("CDFMonitor.exe"));
-                    CDFKey.Close();
+                        GlobalSystemInfoClass.g_IsCDFMIns = "1";
+                        // If the key exists but has no ImagePath value, GetValue returns null and the
+                        // ToString call throws into the catch below.
+                        GlobalServicesClass.g_CDFMonitorPath = CDFKey.GetValue("ImagePath").ToString();
+                        // This keeps everything before the executable name, which is the install
+                        // folder. For example, "C:\Tools\CDFMonitor.exe -svc" becomes "C:\Tools\". If
+                        // "CDFMonitor.exe" is not in ImagePath, IndexOf returns -1, Substring throws,
+                        // and control goes to the catch below.
+                        GlobalServicesClass.g_CDFMonitorPath = GlobalServicesClass.g_CDFMonitorPath.Substring(0, GlobalServicesClass.g_CDFMonitorPath.IndexOf("CDFMonitor.exe"));
+                        CDFKey.Close();
+                    }
                 }
                 // The rest of this block only runs when CDF collection was requested. Without it,
                 // only the install path and the flag above are recorded.

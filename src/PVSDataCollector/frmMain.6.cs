@@ -356,20 +356,28 @@ namespace PVSDataCollector
 				{}
 				ServiceController service = new ServiceController();
 				service.ServiceName = "CDFMonitor";
-				// Only the Stopped state triggers a wait. WaitForStatus has no timeout, so this
-				// worker blocks until the service reports Running.
+				// Only the Stopped state triggers a wait, bounded like ServiceHelper's start wait
+				// at ten minutes; a service still not running then is reported in the status box.
 				if (service.Status == ServiceProcess.ServiceControllerStatus.Stopped)
 				{
 					System.Windows.Forms.MessageBox.Show("CDFMonitor Service is " + service.Status.ToString() + ". Waiting for the service to start.");
 					try
 					{
-						service.WaitForStatus(ServiceProcess.ServiceControllerStatus.Running);
-						// This overload treats the second string as the caption, so "{0}" is shown
-						// literally in the message text.
-						System.Windows.Forms.MessageBox.Show("The CDFMonitor Service status is now set to {0}.",service.Status.ToString());
+						service.WaitForStatus(ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromMinutes(10.0));
+						System.Windows.Forms.MessageBox.Show(string.Format("The CDFMonitor Service status is now set to {0}.",service.Status.ToString()));
 					}
 					catch (InvalidOperationException )
 					{}
+					catch (ServiceProcess.TimeoutException)
+					{
+						Invoke((MethodInvoker)delegate
+						{
+							rtbStatus.SelectionColor = Color.Red;
+							rtbStatus.AppendText("CDFMonitor service did not start....." + Environment.NewLine);
+							rtbStatus.ScrollToCaret ();
+							rtbStatus.SelectionColor = Color.White;
+						});
+					}
 				}
 			}
 		}
@@ -485,11 +493,10 @@ namespace PVSDataCollector
 					rtbStatus.AppendText("CDFMonitor output saved to " + GlobalServicesClass.g_destPath + "..." + Environment.NewLine);
 					rtbStatus.ScrollToCaret ();
 				});
-				// newestFile.ToString() yields the name or path the FileInfo was built from, and
-				// it is appended to the monitor folder here. If the newest archive sits in a
-				// subfolder, the composed source path may not match it. When no .zip exists,
-				// newestFile is null and this line throws.
-				File.Copy(GlobalServicesClass.g_CDFMonitorPath + newestFile.ToString(), GlobalServicesClass.g_destPath  + "\\" + newestFile.ToString(), true);
+				// The newest archive may sit in a subfolder, so it is copied from its full path.
+				// When no .zip exists, there is nothing to copy.
+				if (newestFile != null)
+					File.Copy(newestFile.FullName, GlobalServicesClass.g_destPath  + "\\" + newestFile.Name, true);
 			}
         }															
         #endregion
@@ -525,9 +532,8 @@ namespace PVSDataCollector
 			}
 			catch (System.Exception ex)
 			{
-				// The two-argument MessageBox.Show puts ex.Message in the caption, not the body.
 				// After this, cwzlogFiles stays null and the copy loop is skipped.
-				MessageBox.Show("exception attempting to access ConfigWizard Log file: ",ex.Message);
+				MessageBox.Show("exception attempting to access ConfigWizard Log file: " + ex.Message);
 				Invoke((MethodInvoker)delegate
 				{ 
 					rtbStatus.ScrollToCaret ();
@@ -662,15 +668,15 @@ namespace PVSDataCollector
     			GlobalServicesClass.g_destPath =  GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString();
     			GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalSystemInfoClass.g_PVSDataCollectorTraceFileName);
     			
-    			// Copies the program's own trace, overwriting any earlier copy, so the bundle
-    			// includes everything logged up to this point.
-    			File.Copy(GlobalSystemInfoClass.g_PVSDataCollectorTraceFilePathandName, GlobalServicesClass.g_destFile,true);
+    			// Copies the program's own trace, which its listener holds open, overwriting any
+    			// earlier copy, so the bundle includes everything logged up to this point.
+    			CopySharedFile(GlobalSystemInfoClass.g_PVSDataCollectorTraceFilePathandName, GlobalServicesClass.g_destFile);
 			} else {
 				string directoryPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
     			GlobalServicesClass.g_destPath =  directoryPath +@"\" + GlobalSystemInfoClass.g_hostName.ToString();
     			GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalSystemInfoClass.g_PVSDataCollectorTraceFileName);
     			
-    			File.Copy(GlobalSystemInfoClass.g_PVSDataCollectorTraceFilePathandName, GlobalServicesClass.g_destFile,true);
+    			CopySharedFile(GlobalSystemInfoClass.g_PVSDataCollectorTraceFilePathandName, GlobalServicesClass.g_destFile);
 			}
 
 			Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")+"\t" + st.GetFrame(0).GetMethod().ToString()+"\t" + "Creating Manifest.xml.");
@@ -763,10 +769,10 @@ namespace PVSDataCollector
 			
 			ServiceController[] scServices;
 			scServices = ServiceController.GetServices();
-			// The file is opened in append mode, so running the tool again adds another header and
-			// another set of rows to the same file. This always writes beside the executable, even
-			// when IsExist is true.
-			using (System.IO.StreamWriter file = new System.IO.StreamWriter(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) +@"\" + GlobalSystemInfoClass.g_hostName +"\\" + "AllWinServices.csv", true))
+			// The file goes into the collection folder that IsExist chooses, and replaces any file
+			// from an earlier run.
+			string allServicesFolder = IsExist ? GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) +@"\" + GlobalSystemInfoClass.g_hostName;
+			using (System.IO.StreamWriter file = new System.IO.StreamWriter(allServicesFolder +"\\" + "AllWinServices.csv", false))
 			{
 				file.Write ("Name,Status" + Environment.NewLine);
 				foreach (ServiceController scTemp in scServices)
@@ -787,8 +793,8 @@ namespace PVSDataCollector
        		//Collect running processes
                 StackTrace st = new StackTrace(true);
 				
-				// Reads the process list once before writing, so processes that exit afterward
-				// still appear in the file. StreamWriter overwrites the file from any earlier run.
+				// Reads the process list once before writing; a process that exits before its row
+				// is written is left out. StreamWriter overwrites the file from any earlier run.
 				if (IsExist)
 				{    
 					GlobalSystemInfoClass.g_RunningProcessesRptName = GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName +@"\"+"Processes.csv";
@@ -802,9 +808,14 @@ namespace PVSDataCollector
 						foreach(Process process in processlist)
 						{
 							// Responding is only meaningful for processes that have a main window.
-							// Reading it for a process that has already exited can throw and end
-							// this worker.
-							file.WriteLine(process.ProcessName + "," + process.Id + "," + process.Responding);
+							// Reading it for a process that has already exited throws, and that
+							// row is skipped.
+							try
+							{
+								file.WriteLine(process.ProcessName + "," + process.Id + "," + process.Responding);
+							}
+							catch (InvalidOperationException)
+							{}
 						}
 					}
 				} else {
@@ -818,7 +829,12 @@ namespace PVSDataCollector
 						
 						foreach(Process process in processlist)
 						{
-							file.WriteLine(process.ProcessName + "," + process.Id + "," + process.Responding);
+							try
+							{
+								file.WriteLine(process.ProcessName + "," + process.Id + "," + process.Responding);
+							}
+							catch (InvalidOperationException)
+							{}
 						}
 					}
 				}				
