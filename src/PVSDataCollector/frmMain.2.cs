@@ -36,10 +36,9 @@ namespace PVSDataCollector
                 }));
 
                 EventLogSession session = new EventLogSession();
-                // The export always goes beside the executable in a folder named after the host,
-                // whatever IsExist says, so the host name must be set and that folder created
-                // before this runs.
-                string appLogExportDir = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName + "\\Application.csv";
+                // The export goes into the collection folder that IsExist chooses, so the host
+                // name must be set and that folder created before this runs.
+                string appLogExportDir = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\Application.csv";
 
                 // The writer below opens in append mode, so an old file is removed first; without
                 // this a second run would add a new header and rows after the previous export.
@@ -58,8 +57,7 @@ namespace PVSDataCollector
 
                 try
                 {
-                    EventLogReader logReader = new EventLogReader(eventsQuery);
-
+                    using (EventLogReader logReader = new EventLogReader(eventsQuery))
                     using (StreamWriter outfile = new StreamWriter(appLogExportDir, true))
                     {
                         outfile.WriteLine("Level,Date and Time,Source,Event ID,Task Category");
@@ -68,10 +66,11 @@ namespace PVSDataCollector
                             try
                             {
                                 // Each row has a sixth field, the formatted description, after the
-                                // five columns named in the header. If one record fails here, for
-                                // example while formatting its description, only that record is
-                                // skipped and the loop goes on to the next.
-                                outfile.WriteLine(eventInstance.LevelDisplayName + ',' + eventInstance.TimeCreated + ',' + eventInstance.ProviderName + ',' + eventInstance.Id + ',' + eventInstance.Task + ',' + eventInstance.FormatDescription().ToString());
+                                // five columns named in the header; a description that cannot be
+                                // formatted is left empty. Text fields are quoted where needed. If
+                                // one record fails here, only that record is skipped and the loop
+                                // goes on to the next.
+                                outfile.WriteLine(Csv.Field(eventInstance.LevelDisplayName) + ',' + eventInstance.TimeCreated + ',' + Csv.Field(eventInstance.ProviderName) + ',' + eventInstance.Id + ',' + eventInstance.Task + ',' + Csv.Field(eventInstance.FormatDescription()));
                             }
                             catch (Exception excExportApplicationLog)
                             {
@@ -90,33 +89,33 @@ namespace PVSDataCollector
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine);
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine)));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tYou do not have the correct permissions. Try running with administrator privileges. " + ex.ToString());
                 }
                 catch (EventLogNotFoundException e)
                 {
-                    rtbStatus.AppendText(e.ToString());
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows Application Event Log not found." + e.ToString());
                 }
                 catch (EventLogException e)
                 {
-                    rtbStatus.AppendText(e.ToString());
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows Application Event Log Exception: " + e.ToString());
                 }
             }
             catch (UnauthorizedAccessException ex)
             {
-                rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine);
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine)));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tYou do not have the correct permissions. Try running with administrator privileges. " + ex.ToString());
             }
             catch (EventLogNotFoundException e)
             {
-                rtbStatus.AppendText(e.ToString());
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows Application Event Log not found." + e.ToString());
             }
             catch (EventLogException e)
             {
-                rtbStatus.AppendText(e.ToString());
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows Application Event Log Exception: " + e.ToString());
             }
 
@@ -144,7 +143,7 @@ namespace PVSDataCollector
                 EventLogSession session = new EventLogSession();
                 // This follows the same path rules as the Application export. Only the log name
                 // and the file name differ.
-                string appLogExportDir = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName + "\\System.csv";
+                string appLogExportDir = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\System.csv";
 
                 // The file is opened in append mode, so an old export is deleted first to avoid
                 // piling one run onto another.
@@ -161,8 +160,7 @@ namespace PVSDataCollector
 
                 try
                 {
-                    EventLogReader logReader = new EventLogReader(eventsQuery);
-
+                    using (EventLogReader logReader = new EventLogReader(eventsQuery))
                     using (StreamWriter outfile = new StreamWriter(appLogExportDir, true))
                     {
                         outfile.WriteLine("Level,Date and Time,Source,Event ID,Task Category");
@@ -172,7 +170,7 @@ namespace PVSDataCollector
                             {
                                 // A record that fails to format is logged and skipped, and the
                                 // export goes on.
-                                outfile.WriteLine(eventInstance.LevelDisplayName + ',' + eventInstance.TimeCreated + ',' + eventInstance.ProviderName + ',' + eventInstance.Id + ',' + eventInstance.Task + ',' + eventInstance.FormatDescription().ToString());
+                                outfile.WriteLine(Csv.Field(eventInstance.LevelDisplayName) + ',' + eventInstance.TimeCreated + ',' + Csv.Field(eventInstance.ProviderName) + ',' + eventInstance.Id + ',' + eventInstance.Task + ',' + Csv.Field(eventInstance.FormatDescription()));
                             }
                             catch (Exception excExportSystemLog)
                             {
@@ -189,33 +187,33 @@ namespace PVSDataCollector
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine);
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine)));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tYou do not have the correct permissions. Try running with administrator privileges. " + ex.ToString());
                 }
                 catch (EventLogNotFoundException e)
                 {
-                    rtbStatus.AppendText(e.ToString());
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows Application Event Log not found." + e.ToString());
                 }
                 catch (EventLogException e)
                 {
-                    rtbStatus.AppendText(e.ToString());
+                    this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows System Event Log Exception: " + e.ToString());
                 }
             }
             catch (UnauthorizedAccessException ex)
             {
-                rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine);
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText("You do not have the correct permissions. Try running with administrator privileges. " + ex.ToString() + Environment.NewLine)));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tYou do not have the correct permissions. Try running with administrator privileges. " + ex.ToString());
             }
             catch (EventLogNotFoundException e)
             {
-                rtbStatus.AppendText(e.ToString());
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows System Event Log not found." + e.ToString());
             }
             catch (EventLogException e)
             {
-                rtbStatus.AppendText(e.ToString());
+                this.Invoke(new MethodInvoker(() => rtbStatus.AppendText(e.ToString())));
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + new StackTrace(true).GetFrame(0).GetMethod().ToString() + "\tWindows System Event Log Exception: " + e.ToString());
             }
 
@@ -291,8 +289,8 @@ namespace PVSDataCollector
 
                 // ShowDialog blocks this worker until the dialog is closed, so this worker
                 // finishes only after the user dismisses it.
-                Form getSoapDataForm = new frmSOAPConn();
-                getSoapDataForm.ShowDialog();
+                using (Form getSoapDataForm = new frmSOAPConn())
+                    getSoapDataForm.ShowDialog();
             }
             else
             {
@@ -306,8 +304,8 @@ namespace PVSDataCollector
 
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tPopping SOAP connection dialog.");
 
-                Form getSoapDataForm = new frmSOAPConn();
-                getSoapDataForm.ShowDialog();
+                using (Form getSoapDataForm = new frmSOAPConn())
+                    getSoapDataForm.ShowDialog();
             }
         }
 
@@ -319,14 +317,16 @@ namespace PVSDataCollector
                 // The constructor does not look the service up. The first property read does, and
                 // it throws if no service has this name, which sends control to the catch below.
                 // The global fields then keep whatever values they held before.
-                ServiceController s = new ServiceController("BNBOOTP");
+                using (ServiceController s = new ServiceController("BNBOOTP"))
+                {
 
-                GlobalServicesClass.g_BNBOOTPsvcDisplayName = s.DisplayName.ToString();
-                GlobalServicesClass.g_BNBOOTPsvcName = s.ServiceName.ToString();
-                GlobalServicesClass.g_BNBOOTPsvcStatus = s.Status.ToString();
+                    GlobalServicesClass.g_BNBOOTPsvcDisplayName = s.DisplayName.ToString();
+                    GlobalServicesClass.g_BNBOOTPsvcName = s.ServiceName.ToString();
+                    GlobalServicesClass.g_BNBOOTPsvcStatus = s.Status.ToString();
 
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNBOOTPsvcDisplayName.ToString());
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNBOOTPsvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -344,20 +344,22 @@ namespace PVSDataCollector
             {
                 // OpenSubKey returns null when the service key is absent. The GetValue call below
                 // then throws into the catch, and the delayed-start field is left unchanged.
-                Microsoft.Win32.RegistryKey regBNBOOTPDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNBOOTP");
-
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-
-                // GetValue returns null when the value is absent, which the next branch handles.
-                if (regBNBOOTPDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                using (Microsoft.Win32.RegistryKey regBNBOOTPDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNBOOTP"))
                 {
-                    GlobalServicesClass.g_BNBOOTPDelayedAutoStart = regBNBOOTPDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    // An absent DelayedAutoStart value is recorded as "0", the same as a value of
-                    // zero.
-                    GlobalServicesClass.g_BNBOOTPDelayedAutoStart = "0";
+
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
+
+                    // GetValue returns null when the value is absent, which the next branch handles.
+                    if (regBNBOOTPDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_BNBOOTPDelayedAutoStart = regBNBOOTPDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        // An absent DelayedAutoStart value is recorded as "0", the same as a value of
+                        // zero.
+                        GlobalServicesClass.g_BNBOOTPDelayedAutoStart = "0";
+                    }
                 }
             }
             catch (Exception ex)
@@ -370,21 +372,22 @@ namespace PVSDataCollector
             {
                 // The key is opened again here, so a failure in the delayed-start block above does
                 // not stop the start type and logon account from being read.
-                Microsoft.Win32.RegistryKey regBNBOOTPsvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNBOOTP");
-                // A missing key skips this block with no trace line.
-                if (regBNBOOTPsvcInfo != null)
+                using (Microsoft.Win32.RegistryKey regBNBOOTPsvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNBOOTP"))
                 {
-                    // ObjectName holds the logon account and Start holds the numeric start type.
-                    // Both are kept as strings. If either value is absent, ToString throws into
-                    // the catch. If ObjectName is absent, neither field is updated, and the key is
-                    // then not closed.
-                    GlobalServicesClass.g_BNBOOTPLogonAs = regBNBOOTPsvcInfo.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_BNBOOTPstartType = regBNBOOTPsvcInfo.GetValue("Start").ToString();
+                    // A missing key skips this block with no trace line.
+                    if (regBNBOOTPsvcInfo != null)
+                    {
+                        // ObjectName holds the logon account and Start holds the numeric start type.
+                        // Both are kept as strings. If either value is absent, ToString throws into
+                        // the catch. If ObjectName is absent, neither field is updated; the using
+                        // block still closes the key.
+                        GlobalServicesClass.g_BNBOOTPLogonAs = regBNBOOTPsvcInfo.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_BNBOOTPstartType = regBNBOOTPsvcInfo.GetValue("Start").ToString();
 
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNBOOTPsvcDisplayName.ToString());
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNBOOTPsvcDisplayName.ToString());
 
-                    // The key is closed only on this success path.
-                    regBNBOOTPsvcInfo.Close();
+                        regBNBOOTPsvcInfo.Close();
+                    }
                 }
             }
             catch (Exception ex)
@@ -401,14 +404,16 @@ namespace PVSDataCollector
             {
                 // The same lookup as the BOOTP worker: the display name read throws when the
                 // service is absent, and the catch shows the not-found message.
-                ServiceController s = new ServiceController("BNPXE");
+                using (ServiceController s = new ServiceController("BNPXE"))
+                {
 
-                GlobalServicesClass.g_BNPXEsvcDisplayName = s.DisplayName.ToString();
-                GlobalServicesClass.g_BNPXEsvcName = s.ServiceName.ToString();
-                GlobalServicesClass.g_BNPXEsvcStatus = s.Status.ToString();
+                    GlobalServicesClass.g_BNPXEsvcDisplayName = s.DisplayName.ToString();
+                    GlobalServicesClass.g_BNPXEsvcName = s.ServiceName.ToString();
+                    GlobalServicesClass.g_BNPXEsvcStatus = s.Status.ToString();
 
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNPXEsvcDisplayName.ToString());
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNPXEsvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -426,18 +431,20 @@ namespace PVSDataCollector
             {
                 // A missing key returns null here. The next call then throws and the delayed-start
                 // field is left unchanged.
-                Microsoft.Win32.RegistryKey regBNPXEDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNPXE");
-
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-
-                if (regBNPXEDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                using (Microsoft.Win32.RegistryKey regBNPXEDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNPXE"))
                 {
-                    GlobalServicesClass.g_BNPXEDelayedAutoStart = regBNPXEDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    // An absent DelayedAutoStart value is stored as "0".
-                    GlobalServicesClass.g_BNPXEDelayedAutoStart = "0";
+
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
+
+                    if (regBNPXEDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_BNPXEDelayedAutoStart = regBNPXEDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        // An absent DelayedAutoStart value is stored as "0".
+                        GlobalServicesClass.g_BNPXEDelayedAutoStart = "0";
+                    }
                 }
             }
             catch (Exception ex)
@@ -450,17 +457,19 @@ namespace PVSDataCollector
             {
                 // The key is reopened so the start type and logon account are read even if the
                 // delayed-start block failed.
-                Microsoft.Win32.RegistryKey regBNPXEsvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNPXE");
-                if (regBNPXEsvcInfo != null)
+                using (Microsoft.Win32.RegistryKey regBNPXEsvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNPXE"))
                 {
-                    // If either value is absent, ToString throws into the catch before the key is
-                    // closed.
-                    GlobalServicesClass.g_BNPXELogonAs = regBNPXEsvcInfo.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_BNPXEstartType = regBNPXEsvcInfo.GetValue("Start").ToString();
+                    if (regBNPXEsvcInfo != null)
+                    {
+                        // If either value is absent, ToString throws into the catch; the using block
+                        // still closes the key.
+                        GlobalServicesClass.g_BNPXELogonAs = regBNPXEsvcInfo.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_BNPXEstartType = regBNPXEsvcInfo.GetValue("Start").ToString();
 
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNPXEsvcDisplayName.ToString());
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNPXEsvcDisplayName.ToString());
 
-                    regBNPXEsvcInfo.Close();
+                        regBNPXEsvcInfo.Close();
+                    }
                 }
             }
             catch (Exception ex)
@@ -477,14 +486,16 @@ namespace PVSDataCollector
             {
                 // The same pattern as the other service workers: the first property read throws
                 // when no service with this name exists.
-                ServiceController s = new ServiceController("BNAbs");
+                using (ServiceController s = new ServiceController("BNAbs"))
+                {
 
-                GlobalServicesClass.g_BNAbssvcDisplayName = s.DisplayName.ToString();
-                GlobalServicesClass.g_BNAbssvcName = s.ServiceName.ToString();
-                GlobalServicesClass.g_BNAbssvcStatus = s.Status.ToString();
+                    GlobalServicesClass.g_BNAbssvcDisplayName = s.DisplayName.ToString();
+                    GlobalServicesClass.g_BNAbssvcName = s.ServiceName.ToString();
+                    GlobalServicesClass.g_BNAbssvcStatus = s.Status.ToString();
 
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNAbssvcDisplayName.ToString());
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNAbssvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -502,18 +513,20 @@ namespace PVSDataCollector
             {
                 // A missing key returns null, so the call below throws into the catch and the
                 // field keeps its old value.
-                Microsoft.Win32.RegistryKey regBNAbsDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNAbs");
-
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-
-                if (regBNAbsDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                using (Microsoft.Win32.RegistryKey regBNAbsDelayedAutoStart = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNAbs"))
                 {
-                    GlobalServicesClass.g_BNAbsDelayedAutoStart = regBNAbsDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    // An absent DelayedAutoStart value is stored as "0".
-                    GlobalServicesClass.g_BNAbsDelayedAutoStart = "0";
+
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
+
+                    if (regBNAbsDelayedAutoStart.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_BNAbsDelayedAutoStart = regBNAbsDelayedAutoStart.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        // An absent DelayedAutoStart value is stored as "0".
+                        GlobalServicesClass.g_BNAbsDelayedAutoStart = "0";
+                    }
                 }
             }
             catch (Exception ex)
@@ -525,17 +538,19 @@ namespace PVSDataCollector
             try
             {
                 // The key is reopened independently of the delayed-start block above.
-                Microsoft.Win32.RegistryKey regBNAbsSvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNAbs");
-                if (regBNAbsSvcInfo != null)
+                using (Microsoft.Win32.RegistryKey regBNAbsSvcInfo = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\BNAbs"))
                 {
-                    // If either value is absent, ToString throws into the catch before the key is
-                    // closed.
-                    GlobalServicesClass.g_BNAbsLogonAs = regBNAbsSvcInfo.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_BNAbsstartType = regBNAbsSvcInfo.GetValue("Start").ToString();
+                    if (regBNAbsSvcInfo != null)
+                    {
+                        // If either value is absent, ToString throws into the catch; the using block
+                        // still closes the key.
+                        GlobalServicesClass.g_BNAbsLogonAs = regBNAbsSvcInfo.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_BNAbsstartType = regBNAbsSvcInfo.GetValue("Start").ToString();
 
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNAbssvcDisplayName.ToString());
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNAbssvcDisplayName.ToString());
 
-                    regBNAbsSvcInfo.Close();
+                        regBNAbsSvcInfo.Close();
+                    }
                 }
             }
             catch (Exception ex)

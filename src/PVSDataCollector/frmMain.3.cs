@@ -34,11 +34,13 @@ namespace PVSDataCollector
                 // next line is what throws InvalidOperationException when "soapserver" is not
                 // installed. That exception routes control to the catch, which fills the labels
                 // with placeholders.
-                svcSoapServer = new System.ServiceProcess.ServiceController("soapserver");
-                GlobalServicesClass.g_SSsvcDisplayName = svcSoapServer.DisplayName.ToString();
-                GlobalServicesClass.g_SSsvcName = svcSoapServer.ServiceName.ToString();
-                GlobalServicesClass.g_SSsvcStatus = svcSoapServer.Status.ToString();
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_SSsvcDisplayName.ToString());
+                using (svcSoapServer = new System.ServiceProcess.ServiceController("soapserver"))
+                {
+                    GlobalServicesClass.g_SSsvcDisplayName = svcSoapServer.DisplayName.ToString();
+                    GlobalServicesClass.g_SSsvcName = svcSoapServer.ServiceName.ToString();
+                    GlobalServicesClass.g_SSsvcStatus = svcSoapServer.Status.ToString();
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_SSsvcDisplayName.ToString());
+                }
             }
             catch
             {
@@ -61,20 +63,22 @@ namespace PVSDataCollector
                 // When the service key is absent, OpenSubKey returns null. GetValue then throws
                 // NullReferenceException, which the catch below logs. In that case
                 // g_SSDelayedAutoStart keeps whatever value it held before.
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver");
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-                
-                // A missing DelayedAutoStart value is stored as "0". A service without the value
-                // reads the same as one with delayed start turned off.
-                if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
                 {
-                    GlobalServicesClass.g_SSDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    GlobalServicesClass.g_SSDelayedAutoStart = "0";
-                }
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
                 
+                    // A missing DelayedAutoStart value is stored as "0". A service without the value
+                    // reads the same as one with delayed start turned off.
+                    if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_SSDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        GlobalServicesClass.g_SSDelayedAutoStart = "0";
+                    }
+                
+                }
             }
             catch (Exception pvsException5)
             {
@@ -88,19 +92,21 @@ namespace PVSDataCollector
                 // The key is opened again so that a failure in the block above does not stop this
                 // one. Here a null key is checked, so a missing service skips this block without
                 // an exception.
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver");
-                if (pvsServerKey != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
                 {
-                    // ObjectName is read before Start. If ObjectName is missing, ToString throws
-                    // and the start type is not stored either. Start is kept as the raw registry
-                    // number, for example "2" for automatic, "3" for manual and "4" for disabled.
-                    GlobalServicesClass.g_SSLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_SSstartType = pvsServerKey.GetValue("Start").ToString();
-                    // The display name comes from the first block. When that block failed, this
-                    // value is whatever an earlier run left, and ToString throws if it is still
-                    // null.
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_SSsvcDisplayName.ToString());
-                    pvsServerKey.Close();
+                    if (pvsServerKey != null)
+                    {
+                        // ObjectName is read before Start. If ObjectName is missing, ToString throws
+                        // and the start type is not stored either. Start is kept as the raw registry
+                        // number, for example "2" for automatic, "3" for manual and "4" for disabled.
+                        GlobalServicesClass.g_SSLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_SSstartType = pvsServerKey.GetValue("Start").ToString();
+                        // The display name comes from the first block. When that block failed, this
+                        // value is whatever an earlier run left, and ToString throws if it is still
+                        // null.
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_SSsvcDisplayName.ToString());
+                        pvsServerKey.Close();
+                    }
                 }
             }
             catch (Exception pvsException)
@@ -123,12 +129,14 @@ namespace PVSDataCollector
             {
                 // Reading DisplayName throws when "StreamService" is not installed. That exception
                 // sends control to the placeholder labels in the catch.
-                svcStreamService = new System.ServiceProcess.ServiceController("StreamService");
-                GlobalServicesClass.g_StSsvcDisplayName = svcStreamService.DisplayName.ToString();
-                GlobalServicesClass.g_StSsvcName = svcStreamService.ServiceName.ToString();
-                GlobalServicesClass.g_StSsvcStatus = svcStreamService.Status.ToString();
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_StSsvcDisplayName.ToString());
+                using (svcStreamService = new System.ServiceProcess.ServiceController("StreamService"))
+                {
+                    GlobalServicesClass.g_StSsvcDisplayName = svcStreamService.DisplayName.ToString();
+                    GlobalServicesClass.g_StSsvcName = svcStreamService.ServiceName.ToString();
+                    GlobalServicesClass.g_StSsvcStatus = svcStreamService.Status.ToString();
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_StSsvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -148,20 +156,22 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService");
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-
-                // A missing service key makes GetValue throw on the null key. The catch logs it
-                // and leaves g_StSDelayedAutoStart unchanged; an absent value alone becomes "0".
-                if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
                 {
-                    GlobalServicesClass.g_StSDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    GlobalServicesClass.g_StSDelayedAutoStart = "0";
-                }
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
+                    // A missing service key makes GetValue throw on the null key. The catch logs it
+                    // and leaves g_StSDelayedAutoStart unchanged; an absent value alone becomes "0".
+                    if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_StSDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        GlobalServicesClass.g_StSDelayedAutoStart = "0";
+                    }
+
+                }
             }
             catch (Exception pvsException5)
             {
@@ -172,15 +182,17 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService");
-                if (pvsServerKey != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
                 {
-                    // When ObjectName is absent, ToString throws before Start is read. Neither
-                    // field is updated in that case.
-                    GlobalServicesClass.g_StSLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_StSstartType = pvsServerKey.GetValue("Start").ToString();
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_StSsvcDisplayName.ToString());
-                    pvsServerKey.Close();
+                    if (pvsServerKey != null)
+                    {
+                        // When ObjectName is absent, ToString throws before Start is read. Neither
+                        // field is updated in that case.
+                        GlobalServicesClass.g_StSLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_StSstartType = pvsServerKey.GetValue("Start").ToString();
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_StSsvcDisplayName.ToString());
+                        pvsServerKey.Close();
+                    }
                 }
             }
             catch (Exception pvsException)
@@ -203,12 +215,14 @@ namespace PVSDataCollector
             {
                 // Reading DisplayName throws when "BNTFTP" is not installed. This triggers the
                 // placeholder labels below.
-                svcBNTFTP = new System.ServiceProcess.ServiceController("BNTFTP");
-                GlobalServicesClass.g_BNTFTPsvcDisplayName = svcBNTFTP.DisplayName.ToString();
-                GlobalServicesClass.g_BNTFTPsvcName = svcBNTFTP.ServiceName.ToString();
-                GlobalServicesClass.g_BNTFTPsvcStatus = svcBNTFTP.Status.ToString();
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNTFTPsvcDisplayName.ToString());
+                using (svcBNTFTP = new System.ServiceProcess.ServiceController("BNTFTP"))
+                {
+                    GlobalServicesClass.g_BNTFTPsvcDisplayName = svcBNTFTP.DisplayName.ToString();
+                    GlobalServicesClass.g_BNTFTPsvcName = svcBNTFTP.ServiceName.ToString();
+                    GlobalServicesClass.g_BNTFTPsvcStatus = svcBNTFTP.Status.ToString();
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_BNTFTPsvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -227,18 +241,20 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP");
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
+                {
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
-                // A null key from a missing service throws here and is logged. A key without the
-                // value yields "0".
-                if (pvsServerKey.GetValue("DelayedAutoStart") != null)
-                {
-                    GlobalServicesClass.g_BNTFTPDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    GlobalServicesClass.g_BNTFTPDelayedAutoStart = "0";
+                    // A null key from a missing service throws here and is logged. A key without the
+                    // value yields "0".
+                    if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_BNTFTPDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        GlobalServicesClass.g_BNTFTPDelayedAutoStart = "0";
+                    }
                 }
             }
             catch (Exception pvsException5)
@@ -250,14 +266,16 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP");
-                if (pvsServerKey != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
                 {
-                    // ObjectName must be present for Start to be read as well.
-                    GlobalServicesClass.g_BNTFTPLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_BNTFTPstartType = pvsServerKey.GetValue("Start").ToString();
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNTFTPsvcDisplayName.ToString());
-                    pvsServerKey.Close();
+                    if (pvsServerKey != null)
+                    {
+                        // ObjectName must be present for Start to be read as well.
+                        GlobalServicesClass.g_BNTFTPLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_BNTFTPstartType = pvsServerKey.GetValue("Start").ToString();
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_BNTFTPsvcDisplayName.ToString());
+                        pvsServerKey.Close();
+                    }
                 }
             }
             catch (Exception pvsException)
@@ -280,12 +298,14 @@ namespace PVSDataCollector
             {
                 // Reading DisplayName throws when "PVSTSB" is not installed. The catch then shows
                 // placeholders on the form.
-                svcTargetService = new System.ServiceProcess.ServiceController("PVSTSB");
-                GlobalServicesClass.g_PVSTSBsvcDisplayName = svcTargetService.DisplayName.ToString();
-                GlobalServicesClass.g_PVSTSBsvcName = svcTargetService.ServiceName.ToString();
-                GlobalServicesClass.g_PVSTSBsvcStatus = svcTargetService.Status.ToString();
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_PVSTSBsvcDisplayName.ToString());
+                using (svcTargetService = new System.ServiceProcess.ServiceController("PVSTSB"))
+                {
+                    GlobalServicesClass.g_PVSTSBsvcDisplayName = svcTargetService.DisplayName.ToString();
+                    GlobalServicesClass.g_PVSTSBsvcName = svcTargetService.ServiceName.ToString();
+                    GlobalServicesClass.g_PVSTSBsvcStatus = svcTargetService.Status.ToString();
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Windows Service Information: " + GlobalServicesClass.g_PVSTSBsvcDisplayName.ToString());
 
+                }
             }
             catch
             {
@@ -305,20 +325,22 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB");
-                Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
-
-                // A missing key throws and is logged, leaving the previous global value. A missing
-                // value becomes "0".
-                if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
                 {
-                    GlobalServicesClass.g_PVSTSBDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
-                }
-                else
-                {
-                    GlobalServicesClass.g_PVSTSBDelayedAutoStart = "0";
-                }
+                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
+                    // A missing key throws and is logged, leaving the previous global value. A missing
+                    // value becomes "0".
+                    if (pvsServerKey.GetValue("DelayedAutoStart") != null)
+                    {
+                        GlobalServicesClass.g_PVSTSBDelayedAutoStart = pvsServerKey.GetValue("DelayedAutoStart").ToString();
+                    }
+                    else
+                    {
+                        GlobalServicesClass.g_PVSTSBDelayedAutoStart = "0";
+                    }
+
+                }
             }
             catch (Exception pvsException5)
             {
@@ -329,14 +351,16 @@ namespace PVSDataCollector
 
             try
             {
-                pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB");
-                if (pvsServerKey != null)
+                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
                 {
-                    // If ObjectName is absent, the exception also skips the Start read.
-                    GlobalServicesClass.g_PVSTSBLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
-                    GlobalServicesClass.g_PVSTSBstartType = pvsServerKey.GetValue("Start").ToString();
-                    Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_PVSTSBsvcDisplayName.ToString());
-                    pvsServerKey.Close();
+                    if (pvsServerKey != null)
+                    {
+                        // If ObjectName is absent, the exception also skips the Start read.
+                        GlobalServicesClass.g_PVSTSBLogonAs = pvsServerKey.GetValue("ObjectName").ToString();
+                        GlobalServicesClass.g_PVSTSBstartType = pvsServerKey.GetValue("Start").ToString();
+                        Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Additional Windows Service Information: " + GlobalServicesClass.g_PVSTSBsvcDisplayName.ToString());
+                        pvsServerKey.Close();
+                    }
                 }
             }
             catch (Exception pvsException)
@@ -367,9 +391,14 @@ namespace PVSDataCollector
                 using (StreamWriter netstatOutput = new StreamWriter(GlobalSystemInfoClass.g_netstatRptName))
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Port Information.");
-                    // TCP rows fill all four columns. UDP rows fill only the first two, because a
-                    // listener has no foreign address or state.
+                    // TCP connection rows fill all four columns. TCP listener rows leave the foreign
+                    // address empty, and UDP rows fill only the first two, because a listener has
+                    // no foreign address or state.
                     netstatOutput.WriteLine("Proto,Local Address,Foreign Address,State");
+                    foreach (IPEndPoint ActiveL in tcpEndPointList)
+                    {
+                        netstatOutput.WriteLine("TCP," + ActiveL.Address.ToString() + ":" + ActiveL.Port.ToString() + ",," + TcpState.Listen.ToString());
+                    }
                     foreach (TcpConnectionInformation ActiveA in connectionInformationList)
                     {
                         netstatOutput.WriteLine("TCP," + ActiveA.LocalEndPoint.Address.ToString() + ":" + ActiveA.LocalEndPoint.Port.ToString() + "," + ActiveA.RemoteEndPoint.Address.ToString() + ":" + ActiveA.RemoteEndPoint.Port.ToString() + "," + ActiveA.State.ToString());
@@ -394,6 +423,10 @@ namespace PVSDataCollector
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tCollecting Port Information.");
                     netstatOutput.WriteLine("Proto,Local Address,Foreign Address,State");
+                    foreach (IPEndPoint ActiveL in tcpEndPointList)
+                    {
+                        netstatOutput.WriteLine("TCP," + ActiveL.Address.ToString() + ":" + ActiveL.Port.ToString() + ",," + TcpState.Listen.ToString());
+                    }
                     foreach (TcpConnectionInformation ActiveA in connectionInformationList)
                     {
                         // The format matches the TCP rows written in the diagnostics-folder

@@ -381,17 +381,19 @@ namespace PVSDataCollector
             foreach (string name in names)
             { 
                 Console.WriteLine(name); 
-                key64on64 = key64.OpenSubKey(name);
-                if (key64on64 != null) {
-                    // Convert.ToString turns a missing DisplayName into an empty string rather
-                    // than null. That lets Contains run on entries that have no display name.
-                    string DisplayName = Convert.ToString(key64on64.GetValue("DisplayName"));
-                    if (DisplayName.Contains(regKeys[0]))
-                    {
-                        pvsVersion = Convert.ToString(key64on64.GetValue("DisplayVersion"));
-                        break;
-                    }
-               }
+                using (key64on64 = key64.OpenSubKey(name))
+                {
+                    if (key64on64 != null) {
+                        // Convert.ToString turns a missing DisplayName into an empty string rather
+                        // than null. That lets Contains run on entries that have no display name.
+                        string DisplayName = Convert.ToString(key64on64.GetValue("DisplayName"));
+                        if (DisplayName.Contains(regKeys[0]))
+                        {
+                            pvsVersion = Convert.ToString(key64on64.GetValue("DisplayVersion"));
+                            break;
+                        }
+                   }
+                }
             }
             key64.Close();
 
@@ -414,9 +416,13 @@ namespace PVSDataCollector
                 //Set target dir
                 key64 = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\StreamService");
                 // The target directory is the folder that holds the StreamService executable named
-                // in ImagePath. It is only set when the service key exists.
+                // in ImagePath, which is quoted when the path holds spaces. It is only set when the
+                // service key exists.
                 if (key64 != null)
-                    GlobalServicesClass.g_ProvisioningServerTargetDir = Path.GetDirectoryName(Convert.ToString(key64.GetValue("ImagePath")));
+                {
+                    GlobalServicesClass.g_ProvisioningServerTargetDir = Path.GetDirectoryName(Convert.ToString(key64.GetValue("ImagePath")).Trim('"'));
+                    key64.Close();
+                }
             }
             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + '\t' + st.GetFrame(0).GetMethod().ToString() + "\tPVS Version Check Complete version:" + GlobalSystemInfoClass.g_pvsVersion);
         }

@@ -17,6 +17,12 @@ namespace PVSDataCollector.Tests
         {
             using (var run = new ProgramRun())
             {
+                // Windows keeps a service path that holds spaces in quotes.
+                string registry = Path.Combine(run.Work, "registry");
+                Repo.CopyFolder(Path.Combine(Repo.Root, "stubs", "registry", "pvs6"), registry);
+                string streamService = Path.Combine(registry, "LocalMachine", "system", "currentcontrolset", "services", "streamservice", "values.xml");
+                File.WriteAllText(streamService, File.ReadAllText(streamService).Replace("\"expand\">%SystemDrive%/Program Files/Obrotro/Provisioning Services/StreamProcess.exe",
+                    "\"string\">\"" + run.SystemDrive + "/Program Files/Obrotro/Provisioning Services/StreamProcess.exe\""));
                 run.Start("6");
                 run.Click("Connect");
                 run.Window("http://uploads.example");
