@@ -181,6 +181,7 @@ namespace PVSDataCollector
             this.Name = "frmSOAPConn";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "PVS Connection";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmSOAPConn_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.pbPVSConnActivityIndicator)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();

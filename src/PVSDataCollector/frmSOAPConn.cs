@@ -449,6 +449,14 @@ namespace PVSDataCollector
         }
 
         /// <summary>
+        /// Like Cancel, the close box does not close the form under the workers while they run.
+        /// </summary>
+        private void frmSOAPConn_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            e.Cancel = bgwPVSConnect.IsBusy || bgwCSVCleanUp.IsBusy;
+        }
+
+        /// <summary>
         /// Runs on a click of the Connect button, or Enter in a text box (the form's AcceptButton).
         /// The IsBusy check keeps a second click from starting the worker again while it runs, and
         /// Cancel is disabled until the form closes, so the form is not closed under the workers.

@@ -149,8 +149,9 @@ namespace PVSDataCollector.Tests
         {
             using (var run = new ProgramRun())
             {
+                // The stand-in lacks the last table the dialog reads, store.
                 string tables = Repo.TempFolder();
-                foreach (string table in Directory.GetFiles(Tables).Where(t => !t.EndsWith("site.csv")))
+                foreach (string table in Directory.GetFiles(Tables).Where(t => !t.EndsWith("store.csv")))
                     File.Copy(table, Path.Combine(tables, Path.GetFileName(table)));
                 run.Start("6");
                 run.Window("Connect");
@@ -172,8 +173,8 @@ namespace PVSDataCollector.Tests
                 {
                     string[] written = zip.Cast<ZipEntry>().Where(e => e.Name.Contains("/PVSData/") && e.IsFile).Select(e => Path.GetFileName(e.Name)).ToArray();
                     Assert.Equal(11, written.Length);
-                    Assert.DoesNotContain("site.csv", written);
-                    Assert.Equal(File.ReadAllLines(Path.Combine(Tables, "store.csv")), ProgramRun.Lines(zip, Host + "/PVSData/store.csv"));
+                    Assert.DoesNotContain("store.csv", written);
+                    Assert.Equal(File.ReadAllLines(Path.Combine(Tables, "siteview.csv")), ProgramRun.Lines(zip, Host + "/PVSData/siteview.csv"));
                 }
             }
         }
