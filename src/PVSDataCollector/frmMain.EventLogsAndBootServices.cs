@@ -38,13 +38,13 @@ namespace PVSDataCollector
                 EventLogSession session = new EventLogSession();
                 // The export goes into the collection folder that IsExist chooses, so the host
                 // name must be set and that folder created before this runs.
-                string appLogExportDir = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\Application.csv";
+                string appLogExportFile = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\Application.csv";
 
                 // The writer below opens in append mode, so an old file is removed first; without
                 // this a second run would add a new header and rows after the previous export.
-                if (File.Exists(appLogExportDir))
+                if (File.Exists(appLogExportFile))
                 {
-                    File.Delete(appLogExportDir);
+                    File.Delete(appLogExportFile);
                 }
 
                 // This XPath filter matches every event that has a System element, which is every
@@ -58,7 +58,7 @@ namespace PVSDataCollector
                 try
                 {
                     using (EventLogReader logReader = new EventLogReader(eventsQuery))
-                    using (StreamWriter outfile = new StreamWriter(appLogExportDir, true))
+                    using (StreamWriter outfile = new StreamWriter(appLogExportFile, true))
                     {
                         outfile.WriteLine("Level,Date and Time,Source,Event ID,Task Category");
                         for (EventRecord eventInstance = logReader.ReadEvent(); null != eventInstance; eventInstance = logReader.ReadEvent())
@@ -143,13 +143,13 @@ namespace PVSDataCollector
                 EventLogSession session = new EventLogSession();
                 // This follows the same path rules as the Application export. Only the log name
                 // and the file name differ.
-                string appLogExportDir = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\System.csv";
+                string sysLogExportFile = (IsExist ? GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\PVS-" + GlobalSystemInfoClass.g_hostName : Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName) + "\\System.csv";
 
                 // The file is opened in append mode, so an old export is deleted first to avoid
                 // piling one run onto another.
-                if (File.Exists(appLogExportDir))
+                if (File.Exists(sysLogExportFile))
                 {
-                    File.Delete(appLogExportDir);
+                    File.Delete(sysLogExportFile);
                 }
 
                 string query = "*[System]";
@@ -161,7 +161,7 @@ namespace PVSDataCollector
                 try
                 {
                     using (EventLogReader logReader = new EventLogReader(eventsQuery))
-                    using (StreamWriter outfile = new StreamWriter(appLogExportDir, true))
+                    using (StreamWriter outfile = new StreamWriter(sysLogExportFile, true))
                     {
                         outfile.WriteLine("Level,Date and Time,Source,Event ID,Task Category");
                         for (EventRecord eventInstance = logReader.ReadEvent(); null != eventInstance; eventInstance = logReader.ReadEvent())
@@ -269,9 +269,7 @@ namespace PVSDataCollector
 
         private void bgwGetPVSDBInfo_DoWork(object sender, DoWorkEventArgs e)
         {
-            StackTrace stkTrace;
-
-            stkTrace = new StackTrace(true);
+            StackTrace stkTrace = new StackTrace(true);
 
             // The report path follows the same IsExist choice as the output folder, so it lands in
             // the folder that worker created.
@@ -364,7 +362,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information (BNBOOTP-Get DelayedAutoStart Status): " + ex.ToString());
             }
 
@@ -392,7 +389,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
@@ -449,7 +445,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
@@ -474,7 +469,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
@@ -531,7 +525,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
@@ -555,7 +548,6 @@ namespace PVSDataCollector
             }
             catch (Exception ex)
             {
-                string errorMsg = ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + stkTrace.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }

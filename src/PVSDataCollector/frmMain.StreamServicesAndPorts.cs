@@ -20,10 +20,6 @@ namespace PVSDataCollector
     {
         private void bgwGetPVSSoapServerDetail_DoWork(object sender, DoWorkEventArgs e)
         {
-            System.ServiceProcess.ServiceController svcSoapServer = default(System.ServiceProcess.ServiceController);
-            Microsoft.Win32.RegistryKey pvsServerKey = default(Microsoft.Win32.RegistryKey);
-            Exception ex = default(Exception);
-
             // The trace is captured inside the handler, so GetFrame(0) names this DoWork method in
             // every log line it writes.
             var st = new StackTrace(true);
@@ -34,7 +30,7 @@ namespace PVSDataCollector
                 // next line is what throws InvalidOperationException when "soapserver" is not
                 // installed. That exception routes control to the catch, which fills the labels
                 // with placeholders.
-                using (svcSoapServer = new System.ServiceProcess.ServiceController("soapserver"))
+                using (System.ServiceProcess.ServiceController svcSoapServer = new System.ServiceProcess.ServiceController("soapserver"))
                 {
                     GlobalServicesClass.g_SSsvcDisplayName = svcSoapServer.DisplayName.ToString();
                     GlobalServicesClass.g_SSsvcName = svcSoapServer.ServiceName.ToString();
@@ -44,7 +40,7 @@ namespace PVSDataCollector
             }
             catch
             {
-                MethodInvoker tesst3 = delegate()
+                MethodInvoker showServiceMissing = delegate()
                 {
                     lblSSDisplayName.Text = "Obrotro PVS SOAP Server";
                     lblSSsvcName.Text = "soapserver";
@@ -55,7 +51,7 @@ namespace PVSDataCollector
                 };
                 // DoWork runs on a thread-pool thread and the labels belong to the UI thread, so
                 // they must be set through Invoke. Invoke blocks until the labels are written.
-                this.Invoke(tesst3);
+                this.Invoke(showServiceMissing);
             }
 
             try
@@ -63,7 +59,7 @@ namespace PVSDataCollector
                 // When the service key is absent, OpenSubKey returns null. GetValue then throws
                 // NullReferenceException, which the catch below logs. In that case
                 // g_SSDelayedAutoStart keeps whatever value it held before.
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
                 
@@ -80,10 +76,8 @@ namespace PVSDataCollector
                 
                 }
             }
-            catch (Exception pvsException5)
+            catch (Exception ex)
             {
-                ex = pvsException5;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
@@ -92,7 +86,7 @@ namespace PVSDataCollector
                 // The key is opened again so that a failure in the block above does not stop this
                 // one. Here a null key is checked, so a missing service skips this block without
                 // an exception.
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\soapserver"))
                 {
                     if (pvsServerKey != null)
                     {
@@ -109,27 +103,21 @@ namespace PVSDataCollector
                     }
                 }
             }
-            catch (Exception pvsException)
+            catch (Exception ex)
             {
-                ex = pvsException;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
 
         private void bgwGetPVSStreamServiceDetail_DoWork(object sender, DoWorkEventArgs e)
         {
-            System.ServiceProcess.ServiceController svcStreamService = default(System.ServiceProcess.ServiceController);
-            Microsoft.Win32.RegistryKey pvsServerKey = default(Microsoft.Win32.RegistryKey);
-            Exception ex = default(Exception);
-
             var st = new StackTrace(true);
 
             try
             {
                 // Reading DisplayName throws when "StreamService" is not installed. That exception
                 // sends control to the placeholder labels in the catch.
-                using (svcStreamService = new System.ServiceProcess.ServiceController("StreamService"))
+                using (System.ServiceProcess.ServiceController svcStreamService = new System.ServiceProcess.ServiceController("StreamService"))
                 {
                     GlobalServicesClass.g_StSsvcDisplayName = svcStreamService.DisplayName.ToString();
                     GlobalServicesClass.g_StSsvcName = svcStreamService.ServiceName.ToString();
@@ -140,7 +128,7 @@ namespace PVSDataCollector
             }
             catch
             {
-                MethodInvoker tesst3 = delegate()
+                MethodInvoker showServiceMissing = delegate()
                 {
                     lblStSDisplayName.Text = "Obrotro PVS Stream Service";
                     lblStSsvcName.Text = "StreamService";
@@ -151,12 +139,12 @@ namespace PVSDataCollector
                 };
                 // The labels must be set on the UI thread. Invoke waits until they are written
                 // before the registry reads begin.
-                this.Invoke(tesst3);
+                this.Invoke(showServiceMissing);
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
@@ -173,16 +161,14 @@ namespace PVSDataCollector
 
                 }
             }
-            catch (Exception pvsException5)
+            catch (Exception ex)
             {
-                ex = pvsException5;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\StreamService"))
                 {
                     if (pvsServerKey != null)
                     {
@@ -195,27 +181,21 @@ namespace PVSDataCollector
                     }
                 }
             }
-            catch (Exception pvsException)
+            catch (Exception ex)
             {
-                ex = pvsException;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
 
         private void bgwGetPVSTFTPServiceDetail_DoWork(object sender, DoWorkEventArgs e)
         {
-            System.ServiceProcess.ServiceController svcBNTFTP = default(System.ServiceProcess.ServiceController);
-            Microsoft.Win32.RegistryKey pvsServerKey = default(Microsoft.Win32.RegistryKey);
-            Exception ex = default(Exception);
-
             var st = new StackTrace(true);
 
             try
             {
                 // Reading DisplayName throws when "BNTFTP" is not installed. This triggers the
                 // placeholder labels below.
-                using (svcBNTFTP = new System.ServiceProcess.ServiceController("BNTFTP"))
+                using (System.ServiceProcess.ServiceController svcBNTFTP = new System.ServiceProcess.ServiceController("BNTFTP"))
                 {
                     GlobalServicesClass.g_BNTFTPsvcDisplayName = svcBNTFTP.DisplayName.ToString();
                     GlobalServicesClass.g_BNTFTPsvcName = svcBNTFTP.ServiceName.ToString();
@@ -226,7 +206,7 @@ namespace PVSDataCollector
             }
             catch
             {
-                MethodInvoker tesst3 = delegate()
+                MethodInvoker showServiceMissing = delegate()
                 {
                     lblTFTPDisplayName.Text = "Obrotro TFTP Service";
                     lblTFTPsvcName.Text = "BNTFTP";
@@ -236,12 +216,12 @@ namespace PVSDataCollector
                     lblTFTPlogonAs.Text = "N/A";
                 };
                 // The labels are updated on the UI thread through a blocking Invoke.
-                this.Invoke(tesst3);
+                this.Invoke(showServiceMissing);
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
@@ -257,16 +237,14 @@ namespace PVSDataCollector
                     }
                 }
             }
-            catch (Exception pvsException5)
+            catch (Exception ex)
             {
-                ex = pvsException5;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\BNTFTP"))
                 {
                     if (pvsServerKey != null)
                     {
@@ -278,27 +256,21 @@ namespace PVSDataCollector
                     }
                 }
             }
-            catch (Exception pvsException)
+            catch (Exception ex)
             {
-                ex = pvsException;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
 
         private void bgwGetPVSTSBServiceDetail_DoWork(object sender, DoWorkEventArgs e)
         {
-            System.ServiceProcess.ServiceController svcTargetService = default(System.ServiceProcess.ServiceController);
-            Microsoft.Win32.RegistryKey pvsServerKey = default(Microsoft.Win32.RegistryKey);
-            Exception ex = default(Exception);
-
             var st = new StackTrace(true);
 
             try
             {
                 // Reading DisplayName throws when "PVSTSB" is not installed. The catch then shows
                 // placeholders on the form.
-                using (svcTargetService = new System.ServiceProcess.ServiceController("PVSTSB"))
+                using (System.ServiceProcess.ServiceController svcTargetService = new System.ServiceProcess.ServiceController("PVSTSB"))
                 {
                     GlobalServicesClass.g_PVSTSBsvcDisplayName = svcTargetService.DisplayName.ToString();
                     GlobalServicesClass.g_PVSTSBsvcName = svcTargetService.ServiceName.ToString();
@@ -309,7 +281,7 @@ namespace PVSDataCollector
             }
             catch
             {
-                MethodInvoker tesst3 = delegate()
+                MethodInvoker showServiceMissing = delegate()
                 {
                     lblPVSTSBDisplayName.Text = "Obrotro PVS Two Stage Boot Server";
                     lblPVSTSBsvcName.Text = "PVSTSB";
@@ -320,12 +292,12 @@ namespace PVSDataCollector
                 };
                 // The labels are set on the UI thread. Invoke blocks this worker until they are
                 // written.
-                this.Invoke(tesst3);
+                this.Invoke(showServiceMissing);
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
                 {
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tChecking Existence of DelayedAutoStart Registry Value.");
 
@@ -342,16 +314,14 @@ namespace PVSDataCollector
 
                 }
             }
-            catch (Exception pvsException5)
+            catch (Exception ex)
             {
-                ex = pvsException5;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
 
             try
             {
-                using (pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
+                using (Microsoft.Win32.RegistryKey pvsServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\PVSTSB"))
                 {
                     if (pvsServerKey != null)
                     {
@@ -363,10 +333,8 @@ namespace PVSDataCollector
                     }
                 }
             }
-            catch (Exception pvsException)
+            catch (Exception ex)
             {
-                ex = pvsException;
-                ex.ToString();
                 Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tException received while collecting Windows Service information: " + ex.ToString());
             }
         }
@@ -403,10 +371,10 @@ namespace PVSDataCollector
                     {
                         netstatOutput.WriteLine("TCP," + ActiveA.LocalEndPoint.Address.ToString() + ":" + ActiveA.LocalEndPoint.Port.ToString() + "," + ActiveA.RemoteEndPoint.Address.ToString() + ":" + ActiveA.RemoteEndPoint.Port.ToString() + "," + ActiveA.State.ToString());
                     }
-                    IPEndPoint[] tcpEndPointList2 = properties.GetActiveUdpListeners();
-                    foreach (IPEndPoint ActiveA2 in tcpEndPointList2)
+                    IPEndPoint[] udpEndPointList = properties.GetActiveUdpListeners();
+                    foreach (IPEndPoint ActiveU in udpEndPointList)
                     {
-                        netstatOutput.WriteLine("UDP," + ActiveA2.ToString());
+                        netstatOutput.WriteLine("UDP," + ActiveU.ToString());
                     }
                 }
             }
@@ -433,10 +401,10 @@ namespace PVSDataCollector
                         // branch, so both reports read the same.
                         netstatOutput.WriteLine("TCP," + ActiveA.LocalEndPoint.Address.ToString() + ":" + ActiveA.LocalEndPoint.Port.ToString() + "," + ActiveA.RemoteEndPoint.Address.ToString() + ":" + ActiveA.RemoteEndPoint.Port.ToString() + "," + ActiveA.State.ToString());
                     }
-                    IPEndPoint[] tcpEndPointList2 = properties.GetActiveUdpListeners();
-                    foreach (IPEndPoint ActiveA2 in tcpEndPointList2)
+                    IPEndPoint[] udpEndPointList = properties.GetActiveUdpListeners();
+                    foreach (IPEndPoint ActiveU in udpEndPointList)
                     {
-                        netstatOutput.WriteLine("UDP," + ActiveA2.ToString());
+                        netstatOutput.WriteLine("UDP," + ActiveU.ToString());
                     }
                 }
             }
