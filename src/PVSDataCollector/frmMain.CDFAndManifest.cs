@@ -280,7 +280,7 @@ namespace PVSDataCollector
 			}
 		}
 		#endregion
-		//Call the CDF Monitor and collect .etl files - start (35%)
+		//Call the CDF Monitor and collect .etl files
 		#region bgwCDFMonGather
 		void bgwCDFMonGather_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -320,8 +320,6 @@ namespace PVSDataCollector
 				catch
 				{}
                 
-				ServiceController sc_CDFM = new ServiceController();
-				
 				Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")+"\t"+st.GetFrame(0).GetMethod().ToString()+"\t"+"Running CDFMonitor.exe /zip");
 				ProcessStartInfo cdfmonitor_proc2=new ProcessStartInfo();
 				cdfmonitor_proc2.FileName=GlobalServicesClass.g_CDFMonitorPath + "CDFMONITOR.EXE";
@@ -451,9 +449,9 @@ namespace PVSDataCollector
 					// The CDF subfolder is created before the status file and the copy, and later
 					// steps reuse g_destPath. With the empty g_fileName, g_destFile equals
 					// g_destPath.
-					Directory.CreateDirectory(@GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF");
+					Directory.CreateDirectory(GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF");
 					GlobalServicesClass.g_fileName = "";
-					GlobalServicesClass.g_destPath = @GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF\";
+					GlobalServicesClass.g_destPath = GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF\";
 					GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalServicesClass.g_fileName);
 
                     using (StreamWriter CDFMStatus = new StreamWriter(GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\" + "CDFMonitorStatus.csv"))
@@ -470,9 +468,9 @@ namespace PVSDataCollector
 				else
 				{ 
 					string directoryPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-					Directory.CreateDirectory(@directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF");
+					Directory.CreateDirectory(directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF");
 					GlobalServicesClass.g_fileName = "";
-					GlobalServicesClass.g_destPath = @directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF\";
+					GlobalServicesClass.g_destPath = directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\CDF\";
 					GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalServicesClass.g_fileName);
 
                     using (StreamWriter CDFMStatus = new StreamWriter(directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\" + "CDFMonitorStatus.csv"))
@@ -510,7 +508,7 @@ namespace PVSDataCollector
 			bgwGetConfigWizLogs.RunWorkerAsync();
 		}
 
-		#region GetConfigWizLogs - start (75%)
+		#region GetConfigWizLogs
 	    void bgwGetConfigWizLogs_DoWork(object sender, DoWorkEventArgs e)
 	    {
 	    	StackTrace st = new StackTrace(true);
@@ -571,19 +569,19 @@ namespace PVSDataCollector
 			if (IsExist) {
 				// Repoints g_destPath at the PVSConfigs folder. Every later copy in this worker
 				// writes there, and the trace step replaces it again afterwards.
-				Directory.CreateDirectory(@GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs");
+				Directory.CreateDirectory(GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs");
 
 				GlobalServicesClass.g_AdditionalConfigFilesPath = GlobalSystemInfoClass.g_systemDrive + @"\ProgramData\Obrotro\Provisioning Services\";
 				GlobalServicesClass.g_fileName = "";
-				GlobalServicesClass.g_destPath = System.IO.Path.Combine(@GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs\",@GlobalServicesClass.g_fileName);
+				GlobalServicesClass.g_destPath = System.IO.Path.Combine(GlobalSystemInfoClass.g_systemDrive + @"\ObrotroDiagnostics\data\PVS-" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs\",GlobalServicesClass.g_fileName);
 				GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalServicesClass.g_fileName);
 			} else  {
 				string directoryPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-				Directory.CreateDirectory(@directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs");
+				Directory.CreateDirectory(directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs");
 				
 				GlobalServicesClass.g_AdditionalConfigFilesPath = GlobalSystemInfoClass.g_systemDrive + @"\ProgramData\Obrotro\Provisioning Services\";
 				GlobalServicesClass.g_fileName = "";
-				GlobalServicesClass.g_destPath = System.IO.Path.Combine(@directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs\",@GlobalServicesClass.g_fileName);
+				GlobalServicesClass.g_destPath = System.IO.Path.Combine(directoryPath + @"\" + GlobalSystemInfoClass.g_hostName.ToString() + @"\PVSConfigs\",GlobalServicesClass.g_fileName);
 				GlobalServicesClass.g_destFile = System.IO.Path.Combine(GlobalServicesClass.g_destPath,GlobalServicesClass.g_fileName);
 			}
 			
@@ -596,12 +594,12 @@ namespace PVSDataCollector
 			DirectoryInfo dirInfo = new DirectoryInfo (GlobalServicesClass.g_AdditionalConfigFilesPath);
 			// Unlike the ConfigWizard step, a missing source folder here is not caught and ends
 			// the worker. Per-file copy failures, including files that already exist, are ignored.
-			FileInfo[] cwzlogFiles = dirInfo.GetFiles("*.config");
-			foreach (FileInfo cwzlogFile in cwzlogFiles)
+			FileInfo[] configFiles = dirInfo.GetFiles("*.config");
+			foreach (FileInfo configFile in configFiles)
 			{
 				try
 				{
-					File.Copy(cwzlogFile.DirectoryName  + "\\" + cwzlogFile.Name, GlobalServicesClass.g_destPath + cwzlogFile.Name);
+					File.Copy(configFile.DirectoryName  + "\\" + configFile.Name, GlobalServicesClass.g_destPath + configFile.Name);
 				}
 				catch
 				{}
@@ -611,12 +609,12 @@ namespace PVSDataCollector
 			// name shared with a file from the first loop is skipped silently, because File.Copy
 			// does not overwrite.
 			DirectoryInfo dirInfo2 = new DirectoryInfo (GlobalServicesClass.g_ProvisioningServerTargetDir);
-			FileInfo[] cwzlogFiles2 = dirInfo2.GetFiles("*.config");
-			foreach (FileInfo cwzlogFile2 in cwzlogFiles2)
+			FileInfo[] installDirConfigFiles = dirInfo2.GetFiles("*.config");
+			foreach (FileInfo installDirConfigFile in installDirConfigFiles)
 			{
 				try
 				{
-					File.Copy(GlobalServicesClass.g_ProvisioningServerTargetDir   + "\\" + cwzlogFile2.Name, GlobalServicesClass.g_destPath + cwzlogFile2.Name);
+					File.Copy(GlobalServicesClass.g_ProvisioningServerTargetDir   + "\\" + installDirConfigFile.Name, GlobalServicesClass.g_destPath + installDirConfigFile.Name);
 				}
 				catch
 				{}

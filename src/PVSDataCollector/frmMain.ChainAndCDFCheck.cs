@@ -43,10 +43,10 @@ namespace PVSDataCollector
             bgwGetNetstat.RunWorkerAsync();
         }
 
-        // 1. Populate hostname and FQDN in bgwGetHostName Worker
+        // Populate hostname and FQDN in bgwGetHostName Worker
         private void bgwGetHostName_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Step 1 is done and the hostname is set. The output directory path is built from it,
+            // The hostname is set. The output directory path is built from it,
             // so the hostname step must run first.
             Invoke(new MethodInvoker(() =>
                                          {
@@ -60,7 +60,7 @@ namespace PVSDataCollector
             bgwCreateOutputDir.RunWorkerAsync();
         }
 
-        // 2. Create OutputDir from bgwCreateOutputDir Worker
+        // Create OutputDir from bgwCreateOutputDir Worker
         private void bgwCreateOutputDir_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Invoke(new MethodInvoker(() =>
@@ -79,7 +79,7 @@ namespace PVSDataCollector
             bgwCopyPVSLogs.RunWorkerAsync();
         }
 
-        // 8. Get PVS DB Info from Worker
+        // Get PVS DB Info from Worker
         private void bgwGetPVSDBInfo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // The branch after the DB step splits the chain. In CDF mode it goes to trace
@@ -98,45 +98,45 @@ namespace PVSDataCollector
             else
                 bgwGetConfigWizLogs.RunWorkerAsync();
         }
-        // 9. Get PVSBootPServiceDetail from Worker
-        private void bgwGetPVSBootPServiceDetail_RunWorkerCompleted(object sebgwGetPVSDBInfonder, RunWorkerCompletedEventArgs e)
+        // Get PVSBootPServiceDetail from Worker
+        private void bgwGetPVSBootPServiceDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Steps 9 to 16 read each PVS service one after another. The order here is the order
+            // The service workers read each PVS service one after another. The order here is the order
             // the globals are filled before PVSServices.csv is written.
             bgwGetPVSPXEServiceDetail.RunWorkerAsync();
         }
 
-        // 10. Get PVSPXEServiceDetail from Worker
+        // Get PVSPXEServiceDetail from Worker
         private void bgwGetPVSPXEServiceDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bgwGetPVSRamdiskServerDetail.RunWorkerAsync();
         }
 
-        // 11. Get PVSRamdiskServerDetail from Worker
+        // Get PVSRamdiskServerDetail from Worker
         private void bgwGetPVSRamdiskServerDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bgwGetPVSSoapServerDetail.RunWorkerAsync();
         }
 
-        // 12. GetPVSSoapServerDetail from Worker
+        // GetPVSSoapServerDetail from Worker
         private void bgwGetPVSSoapServerDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bgwGetPVSStreamServiceDetail.RunWorkerAsync();
         }
 
-        // 14. GetPVSStreamServiceDetail from Worker
+        // GetPVSStreamServiceDetail from Worker
         private void bgwGetPVSStreamServiceDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bgwGetPVSTFTPServiceDetail.RunWorkerAsync();
         }
 
-        // 15. GetPVSTFTPServiceDetail from Worker
+        // GetPVSTFTPServiceDetail from Worker
         private void bgwGetPVSTFTPServiceDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             bgwGetPVSTSBServiceDetail.RunWorkerAsync();
         }
 
-        // 16. GetPVSTSBServiceDetail from Worker
+        // GetPVSTSBServiceDetail from Worker
         private void bgwGetPVSTSBServiceDetail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Invoke(new MethodInvoker(() =>
@@ -146,10 +146,10 @@ namespace PVSDataCollector
             }
             )
                 );
-            bgwWriteSvcs2XML.RunWorkerAsync();
+            bgwWriteSvcs2CSV.RunWorkerAsync();
         }
 
-        // 17. Get Ports from netstat
+        // Get Ports from netstat
         private void bgwGetNetstat_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Both messages go out together because the netstat worker writes Ports.csv before
@@ -184,11 +184,11 @@ namespace PVSDataCollector
             bgwGetEventLogs.RunWorkerAsync();
         }
 
-        // #### GetEventLogs from Worker
+        // GetEventLogs from Worker
         private void bgwGetEventLogs_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Event logs are done. bgwGetAllSVCS starts the per-service detail chain that ends in
-            // bgwWriteSvcs2XML.
+            // bgwWriteSvcs2CSV.
             Invoke(new MethodInvoker(() =>
             {
                 rtbStatus.AppendText("Collecting PVS Service Information..." + Environment.NewLine);
@@ -199,7 +199,7 @@ namespace PVSDataCollector
             bgwGetAllSVCS.RunWorkerAsync();
         }
 
-        // #### Compress Files
+        // Compress Files
         private void bgwCompressFiles_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
 
@@ -238,7 +238,7 @@ namespace PVSDataCollector
                     // executable.
                     if (!IsExist)
                     {
-                        rtbStatus.AppendText("**Please upload " + GlobalServicesClass.g_dt.ToString() + " ");
+                        rtbStatus.AppendText("**Please upload " + GlobalServicesClass.g_zipFileName.ToString() + " ");
                         rtbStatus.AppendText("using the hyperlink to TAAS below." + Environment.NewLine);
                         rtbStatus.AppendText("Please include the Service Request (SR) number provided by Obrotro Technical Support.**" + Environment.NewLine);
                     }
@@ -263,7 +263,7 @@ namespace PVSDataCollector
                 );
         }
 
-        // #### CopyPVSLogs
+        // CopyPVSLogs
         private void bgwCopyPVSLogs_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Invoke(new MethodInvoker(() =>
@@ -302,9 +302,9 @@ namespace PVSDataCollector
         /// The header has six columns, and seven rows follow in a fixed order: BOOTP, PXE, Abs, SS,
         /// StS, TFTP, TSB. Values are joined with bare commas and are not quoted.
         /// </summary>
-        private void bgwWriteSvcs2XML_DoWork(object sender, DoWorkEventArgs e)
+        private void bgwWriteSvcs2CSV_DoWork(object sender, DoWorkEventArgs e)
         {
-            // 16a. Write Services to PVSServices.csv
+            // Write Services to PVSServices.csv
             if (IsExist)
             {
             // The StreamWriter overwrites any existing PVSServices.csv. The folder must already
@@ -342,7 +342,7 @@ namespace PVSDataCollector
 
         }
 
-        private void bgwWriteSvcs2XML_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void bgwWriteSvcs2CSV_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // The DB info step still runs after this message, and only then is the chain split
             // into CDF or config-wizard collection.

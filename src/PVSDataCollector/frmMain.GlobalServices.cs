@@ -107,7 +107,7 @@ namespace PVSDataCollector
             private static string p_PVSTSBLogonAs = "";
             private static string p_PVSTSBDelayedAutoStart = "";
 
-            private static string p_dt = "";
+            private static string p_zipFileName = "";
 
             /// <summary>
             /// These accessors only pass values through. Nothing is trimmed, checked or converted
@@ -384,10 +384,10 @@ namespace PVSDataCollector
                 set { p_PVSTSBDelayedAutoStart = value; }
             }
 
-            public static string g_dt
+            public static string g_zipFileName
             {
-                get { return p_dt; }
-                set { p_dt = value; }
+                get { return p_zipFileName; }
+                set { p_zipFileName = value; }
             }
         }
     }

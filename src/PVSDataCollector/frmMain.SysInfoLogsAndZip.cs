@@ -335,7 +335,6 @@ namespace PVSDataCollector
                 }
             
                 // Get Network information
-                IPGlobalProperties ipAddress = IPGlobalProperties.GetIPGlobalProperties();
                 // GetAllNetworkInterfaces returns every adapter, including loopback and
                 // disconnected ones. Filtering happens inside the loop.
                 NetworkInterface[] nic = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
@@ -625,7 +624,7 @@ namespace PVSDataCollector
                     {
                         File.Copy(s, GlobalServicesClass.g_destFile, true);
                     }
-                    catch(Exception ex)
+                    catch(Exception)
                     {
                         Invoke(new MethodInvoker(delegate
                         {
@@ -651,9 +650,9 @@ namespace PVSDataCollector
             if (IsExist)
             {
                 // create file name for zip file
-                GlobalServicesClass.g_dt = String.Format("PVS_Server_" + GlobalSystemInfoClass.g_hostName + "_{0:yyyyMMddhhmmtt}.zip", DateTime.Now);
+                GlobalServicesClass.g_zipFileName = String.Format("PVS_Server_" + GlobalSystemInfoClass.g_hostName + "_{0:yyyyMMddhhmmtt}.zip", DateTime.Now);
 
-                fz = ZipFile.Create(GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\" + GlobalServicesClass.g_dt);
+                fz = ZipFile.Create(GlobalSystemInfoClass.g_systemDrive + "\\ObrotroDiagnostics\\data\\" + GlobalServicesClass.g_zipFileName);
                 // Entries added between BeginUpdate and CommitUpdate are written when CommitUpdate
                 // runs. Their source files must still exist at that point.
                 fz.BeginUpdate();
@@ -674,15 +673,14 @@ namespace PVSDataCollector
             else
             {
                 // create file name for zip file
-                GlobalServicesClass.g_dt = String.Format(
+                GlobalServicesClass.g_zipFileName = String.Format(
                         "PVS_Server_" + GlobalSystemInfoClass.g_hostName + "_{0:yyyyMMddhhmmtt}.zip", DateTime.Now);
 
                 string folderToZip = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName;
-                string manifestPath = Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalSystemInfoClass.g_hostName + "Manifest.xml";
 
                 // The archive is created next to the executable, outside folderToZip, so the zip
                 // being built is never added to itself.
-                fz = ZipFile.Create(Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalServicesClass.g_dt);
+                fz = ZipFile.Create(Path.GetDirectoryName(Application.ExecutablePath) + "\\" + GlobalServicesClass.g_zipFileName);
                 fz.BeginUpdate();
 
                 fz.Add(Path.GetDirectoryName(Application.ExecutablePath) + "\\" +  GlobalSystemInfoClass.g_hostName + "\\Manifest.xml", "Manifest.xml");

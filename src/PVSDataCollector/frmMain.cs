@@ -46,7 +46,7 @@ namespace PVSDataCollector
         private System.ComponentModel.BackgroundWorker bgwCopyPVSLogs;
         private System.ComponentModel.BackgroundWorker bgwCopyPVSLogConfigs;
         private System.ComponentModel.BackgroundWorker bgwActivityIndicator;
-        private System.ComponentModel.BackgroundWorker bgwWriteSvcs2XML;
+        private System.ComponentModel.BackgroundWorker bgwWriteSvcs2CSV;
         private System.ComponentModel.BackgroundWorker bgwGetCDFMonInfo;
         private System.ComponentModel.BackgroundWorker bgwCDFMonGather;
         private System.ComponentModel.BackgroundWorker bgwCopyCDFTraces;
@@ -125,7 +125,7 @@ namespace PVSDataCollector
             this.bgwCopyPVSLogs = new System.ComponentModel.BackgroundWorker();
             this.bgwCopyPVSLogConfigs = new System.ComponentModel.BackgroundWorker();
             this.bgwActivityIndicator = new System.ComponentModel.BackgroundWorker();
-            this.bgwWriteSvcs2XML = new System.ComponentModel.BackgroundWorker();
+            this.bgwWriteSvcs2CSV = new System.ComponentModel.BackgroundWorker();
             this.bgwGetCDFMonInfo = new System.ComponentModel.BackgroundWorker();
             this.bgwCDFMonGather = new System.ComponentModel.BackgroundWorker();
             this.bgwCopyCDFTraces = new System.ComponentModel.BackgroundWorker();
@@ -263,8 +263,8 @@ namespace PVSDataCollector
             this.bgwCopyPVSLogConfigs.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgwCopyPVSLogConfigs_RunWorkerCompleted);
             this.bgwActivityIndicator.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwActivityIndicator_DoWork);
             this.bgwActivityIndicator.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgwActivityIndicator_RunWorkerCompleted);
-            this.bgwWriteSvcs2XML.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwWriteSvcs2XML_DoWork);
-            this.bgwWriteSvcs2XML.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgwWriteSvcs2XML_RunWorkerCompleted);
+            this.bgwWriteSvcs2CSV.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwWriteSvcs2CSV_DoWork);
+            this.bgwWriteSvcs2CSV.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgwWriteSvcs2CSV_RunWorkerCompleted);
             this.bgwGetCDFMonInfo.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwGetCDFMonInfo_DoWork);
             this.bgwGetCDFMonInfo.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgwGetCDFMonInfo_RunWorkerCompleted);
             this.bgwCDFMonGather.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgwCDFMonGather_DoWork);
