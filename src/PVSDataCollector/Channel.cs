@@ -234,7 +234,6 @@ namespace PVSDataCollector
         public int openChannelNoKeepAlive(string hostname, int port, ConnectProtocol protocol, string username, string password, string domain)
         {
             fatalReturn = null;
-            int result = 0;
             hostname_ = hostname;
             port_ = port;
             protocol_ = protocol;
@@ -268,7 +267,7 @@ namespace PVSDataCollector
                     epAddress = new EndpointAddress(new Uri(urlStr));
                     WSHttpBinding wsBinding = new WSHttpBinding();
                     binding = wsBinding;
-                    ((WSHttpBinding)binding).MaxReceivedMessageSize = maxReceivedMessageSize; 
+                    wsBinding.MaxReceivedMessageSize = maxReceivedMessageSize;
                     break;
             }
 
@@ -284,8 +283,7 @@ namespace PVSDataCollector
             // as they were.
             if (null != username)
             {
-                NetworkCredential crendential = new NetworkCredential(username, password, domain);
-                channel_.ClientCredentials.Windows.ClientCredential = crendential;
+                channel_.ClientCredentials.Windows.ClientCredential = new NetworkCredential(username, password, domain);
                 usingCredentials_ = true;
 
                 encUsername_ = EncryptString(username);
@@ -317,13 +315,12 @@ namespace PVSDataCollector
             // The timeout applies to every operation on this channel, not only to connecting.
             channel_.InnerChannel.OperationTimeout = new TimeSpan(0, 0, connTime);
 
-            return result;
+            return 0;
         }
 
         // All Mapi calls are protected by the same channel timeout value.
         protected virtual int GetMapiChannelTimeout()
         {
-            string info;
             int timeout = DEFAULT_CONNECTION_TIMEOUT;
 
             try
@@ -347,18 +344,17 @@ namespace PVSDataCollector
                     }
                     else
                     {
-                        LogDebug(string.Format("can not open ConnectionTimeout registry key, default value will be used"));
+                        LogDebug("can not open ConnectionTimeout registry key, default value will be used");
                     }
                 }
             }
             catch (Exception)
             {
                 timeout = DEFAULT_CONNECTION_TIMEOUT;
-                LogDebug(string.Format("can not open ConnectionTimeout registry key, default value will be used"));
+                LogDebug("can not open ConnectionTimeout registry key, default value will be used");
             }
 
-            info = "Mapi channel connection timeout is " + timeout.ToString(CultureInfo.InvariantCulture) + " seconds.";
-            LogInfo(info);
+            LogInfo("Mapi channel connection timeout is " + timeout.ToString(CultureInfo.InvariantCulture) + " seconds.");
             return timeout;
         }
         protected ICommandSet channel
@@ -401,7 +397,7 @@ namespace PVSDataCollector
 
         public int closeChannelNotKeepAlive()
         {
-            int exceptionType = 0;
+            int result = 0;
 
             if (channel_ != null)
             {
@@ -421,7 +417,7 @@ namespace PVSDataCollector
                 }
                 catch (Exception e)
                 {
-                    exceptionType = GetCommunicationErrorNumber();
+                    result = GetCommunicationErrorNumber();
                     LogError(e.GetType().Name + ": " + e.Message);
                     channel_.Abort();
                 }
@@ -430,7 +426,7 @@ namespace PVSDataCollector
                 channel_ = null;
             }
 
-            return exceptionType;
+            return result;
         }
 
         public int closeChannel()
@@ -833,37 +829,36 @@ namespace PVSDataCollector
                 {
                     try
                     {
-                        int dataSize; ;
+                        int dataSize;
                         string nextGUID = null;
-                        int MAX_BUFFER_SIZE = 10000;
+                        int chunkSize = 10000;
                         // Payloads over 10000 bytes go in chunks under one new Guid. The first
                         // call carries the total size so the server can size its buffer. For
                         // example, 25000 bytes go as 10000, 10000 and then a last chunk of 5000.
                         // Payloads of 10000 bytes or less go in one call with a null continuation
                         // id.
-                        if ((dataSize = dataIn.Length) > MAX_BUFFER_SIZE)
+                        if ((dataSize = dataIn.Length) > chunkSize)
                         {
-                            Guid guid = Guid.NewGuid();
-                            nextGUID = guid.ToString();
-                            byte[] dataIn1 = new byte[MAX_BUFFER_SIZE]; // first chunk to send
-                            Array.Copy(dataIn, 0, dataIn1, 0, MAX_BUFFER_SIZE);
-                            mapiReturn = channel.ExecuteRunByteArrayInputFirst(command, parameters, dataIn1, dataSize, nextGUID);
-                            int offset = MAX_BUFFER_SIZE;
+                            nextGUID = Guid.NewGuid().ToString();
+                            byte[] chunk = new byte[chunkSize]; // first chunk to send
+                            Array.Copy(dataIn, 0, chunk, 0, chunkSize);
+                            mapiReturn = channel.ExecuteRunByteArrayInputFirst(command, parameters, chunk, dataSize, nextGUID);
+                            int offset = chunkSize;
                             // Sending stops at the first non-zero return, and that return is what
                             // the caller gets.
                             while (offset < dataSize && mapiReturn.returnCode == 0)
                             {
-                                // The buffer is shrunk only for the final short chunk. The local
-                                // limit is reused as the chunk length, so it is reset to 10000
-                                // each time the retry loop runs this block again.
-                                if (dataSize - offset < MAX_BUFFER_SIZE)
+                                // The buffer is shrunk only for the final short chunk. The chunk
+                                // size starts again at 10000 each time the retry loop runs this
+                                // block.
+                                if (dataSize - offset < chunkSize)
                                 {
-                                    MAX_BUFFER_SIZE = dataSize - offset;
-                                    dataIn1 = new byte[MAX_BUFFER_SIZE]; // last chunk
+                                    chunkSize = dataSize - offset;
+                                    chunk = new byte[chunkSize]; // last chunk
                                 }
-                                Array.Copy(dataIn, offset, dataIn1, 0, MAX_BUFFER_SIZE);
-                                offset += MAX_BUFFER_SIZE;
-                                mapiReturn = channel.ExecuteRunByteArrayInputNext(nextGUID, dataIn1);
+                                Array.Copy(dataIn, offset, chunk, 0, chunkSize);
+                                offset += chunkSize;
+                                mapiReturn = channel.ExecuteRunByteArrayInputNext(nextGUID, chunk);
                             }
                         }
                         else
@@ -1073,27 +1068,26 @@ namespace PVSDataCollector
 
         public int KeepAlive(int data)
         {
-            int exceptionType = 0;
+            int result = 0;
             // The property is read twice, and each read can reconnect. A failed ping is only
             // logged and returns 0.
             if (channelNoNewKeepAlive != null)
             {
                 try
                 {
-                    exceptionType = channelNoNewKeepAlive.KeepAlive(data);
+                    result = channelNoNewKeepAlive.KeepAlive(data);
                 }
                 catch (Exception e)
                 {
-                    string info = e.GetType().Name + ": " + e.Message;
-                    LogError(info);
+                    LogError(e.GetType().Name + ": " + e.Message);
                 }
             }
             else
             {
-                exceptionType = GetChannelNotOpenErrorNumber();
+                result = GetChannelNotOpenErrorNumber();
             }
 
-            return exceptionType;
+            return result;
         }
     }
 }

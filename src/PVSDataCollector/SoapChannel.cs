@@ -55,8 +55,7 @@ namespace PVSDataCollector
         {
             string[] fields = new string[] { "type" };
             KeyValuePair<string, string>[][] records;
-            SoapServer.MapiReturn returnCode = ExecuteInfo("Version", null, fields, out records);
-            return returnCode;
+            return ExecuteInfo("Version", null, fields, out records);
         }
 
         //Returns just an IChannel interface because we don't want to expose the high level
@@ -70,10 +69,10 @@ namespace PVSDataCollector
             if (0 == result)
             {
                 //Test with a call to execute an info function.
-                SoapServer.MapiReturn returnCode = channel.TestInfoCall();
-                if (returnCode.returnCode != 0)
+                SoapServer.MapiReturn mapiReturn = channel.TestInfoCall();
+                if (mapiReturn.returnCode != 0)
                 {
-                    channel.LogError(returnCode.message);
+                    channel.LogError(mapiReturn.message);
                     channel.closeChannel();
                     return null;
                 }
@@ -94,10 +93,10 @@ namespace PVSDataCollector
             if (0 == result)
             {
                 //Test with a call to execute an info function.
-                SoapServer.MapiReturn returnCode = channel.TestInfoCall();
-                if (returnCode.returnCode != 0)
+                SoapServer.MapiReturn mapiReturn = channel.TestInfoCall();
+                if (mapiReturn.returnCode != 0)
                 {
-                    channel.LogError(returnCode.message);
+                    channel.LogError(mapiReturn.message);
                     channel.closeChannel();
                     return null;
                 }

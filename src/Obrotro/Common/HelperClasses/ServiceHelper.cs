@@ -128,7 +128,7 @@ namespace Obrotro.Common.HelperClasses
       if (System.IntPtr.Zero != serviceManagerHandle)
       {
         // And if we do, we create our service.
-        IntPtr handle = (System.IntPtr)NativeMethods.CreateService(
+        IntPtr handle = NativeMethods.CreateService(
             serviceManagerHandle, // Handle from OpenSCManager
             name, // Service Name
             displayName, // Display name
@@ -177,9 +177,8 @@ namespace Obrotro.Common.HelperClasses
         scService = new ServiceController(serviceName);
 
       }
-      catch (ArgumentException ex)
+      catch (ArgumentException)
       {
-        ex.ToString();
         return false;
       }
       try
@@ -212,9 +211,8 @@ namespace Obrotro.Common.HelperClasses
         scService = new ServiceController(serviceName);
 
       }
-      catch (ArgumentException ex)
+      catch (ArgumentException)
       {
-        ex.ToString();
         return false;
       }
       try
@@ -224,9 +222,8 @@ namespace Obrotro.Common.HelperClasses
           return true;
         }
       }
-      catch (InvalidOperationException ex)
+      catch (InvalidOperationException)
       {
-        ex.ToString();
         return false;
       }
       finally
@@ -249,9 +246,8 @@ namespace Obrotro.Common.HelperClasses
         scService = new ServiceController(serviceName);
       
       }
-      catch (ArgumentException ex)
+      catch (ArgumentException)
       {
-        ex.ToString();
         return false;
       }
 
@@ -300,14 +296,12 @@ namespace Obrotro.Common.HelperClasses
               return false;
           }
       }
-      catch (System.ComponentModel.Win32Exception ex)
+      catch (System.ComponentModel.Win32Exception)
       {
-        ex.ToString();
         return false;
       }
-      catch (InvalidOperationException ex)
+      catch (InvalidOperationException)
       {
-        ex.ToString();
         return false;
       }
       finally
