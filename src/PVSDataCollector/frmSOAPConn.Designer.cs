@@ -34,9 +34,9 @@ namespace PVSDataCollector
             this.tbPVSConnPassword = new System.Windows.Forms.TextBox();
             this.lblDBConnPassword = new System.Windows.Forms.Label();
             this.btnPVSConn = new System.Windows.Forms.Button();
-            this.btnDBCOnnCancel = new System.Windows.Forms.Button();
+            this.btnDBConnCancel = new System.Windows.Forms.Button();
             this.tbPVSConnAdDomain = new System.Windows.Forms.TextBox();
-            this.lblPVSConnAdDomin = new System.Windows.Forms.Label();
+            this.lblPVSConnAdDomain = new System.Windows.Forms.Label();
             this.lblPVSConnInstructions = new System.Windows.Forms.Label();
             this.pbPVSConnActivityIndicator = new System.Windows.Forms.PictureBox();
             this.bgwPVSConnect = new System.ComponentModel.BackgroundWorker();
@@ -92,15 +92,15 @@ namespace PVSDataCollector
             this.btnPVSConn.Text = "Connect";
             this.btnPVSConn.Click += new System.EventHandler(this.btnPVSConn_Click);
             // 
-            // btnDBCOnnCancel
+            // btnDBConnCancel
             // 
-            this.btnDBCOnnCancel.Location = new System.Drawing.Point(208, 104);
-            this.btnDBCOnnCancel.Name = "btnDBCOnnCancel";
-            this.btnDBCOnnCancel.Size = new System.Drawing.Size(75, 23);
-            this.btnDBCOnnCancel.TabIndex = 13;
-            this.btnDBCOnnCancel.Text = "Cancel";
-            this.btnDBCOnnCancel.UseVisualStyleBackColor = true;
-            this.btnDBCOnnCancel.Click += new System.EventHandler(this.btnDBCOnnCancel_Click);
+            this.btnDBConnCancel.Location = new System.Drawing.Point(208, 104);
+            this.btnDBConnCancel.Name = "btnDBConnCancel";
+            this.btnDBConnCancel.Size = new System.Drawing.Size(75, 23);
+            this.btnDBConnCancel.TabIndex = 13;
+            this.btnDBConnCancel.Text = "Cancel";
+            this.btnDBConnCancel.UseVisualStyleBackColor = true;
+            this.btnDBConnCancel.Click += new System.EventHandler(this.btnDBConnCancel_Click);
             // 
             // tbPVSConnAdDomain
             // 
@@ -111,14 +111,14 @@ namespace PVSDataCollector
             this.tbPVSConnAdDomain.Size = new System.Drawing.Size(171, 20);
             this.tbPVSConnAdDomain.TabIndex = 11;
             // 
-            // lblPVSConnAdDomin
+            // lblPVSConnAdDomain
             // 
-            this.lblPVSConnAdDomin.AutoSize = true;
-            this.lblPVSConnAdDomin.Location = new System.Drawing.Point(42, 79);
-            this.lblPVSConnAdDomin.Name = "lblPVSConnAdDomin";
-            this.lblPVSConnAdDomin.Size = new System.Drawing.Size(64, 13);
-            this.lblPVSConnAdDomin.TabIndex = 16;
-            this.lblPVSConnAdDomin.Text = "AD Domain:";
+            this.lblPVSConnAdDomain.AutoSize = true;
+            this.lblPVSConnAdDomain.Location = new System.Drawing.Point(42, 79);
+            this.lblPVSConnAdDomain.Name = "lblPVSConnAdDomain";
+            this.lblPVSConnAdDomain.Size = new System.Drawing.Size(64, 13);
+            this.lblPVSConnAdDomain.TabIndex = 16;
+            this.lblPVSConnAdDomain.Text = "AD Domain:";
             // 
             // lblPVSConnInstructions
             // 
@@ -168,9 +168,9 @@ namespace PVSDataCollector
             this.Controls.Add(this.lblPVSConnStatus);
             this.Controls.Add(this.pbPVSConnActivityIndicator);
             this.Controls.Add(this.lblPVSConnInstructions);
-            this.Controls.Add(this.lblPVSConnAdDomin);
+            this.Controls.Add(this.lblPVSConnAdDomain);
             this.Controls.Add(this.tbPVSConnAdDomain);
-            this.Controls.Add(this.btnDBCOnnCancel);
+            this.Controls.Add(this.btnDBConnCancel);
             this.Controls.Add(this.btnPVSConn);
             this.Controls.Add(this.lblDBConnPassword);
             this.Controls.Add(this.tbPVSConnPassword);
@@ -195,9 +195,9 @@ namespace PVSDataCollector
         private System.Windows.Forms.TextBox tbPVSConnPassword;
         private System.Windows.Forms.Label lblDBConnPassword;
         private System.Windows.Forms.Button btnPVSConn;
-        private System.Windows.Forms.Button btnDBCOnnCancel;
+        private System.Windows.Forms.Button btnDBConnCancel;
         private System.Windows.Forms.TextBox tbPVSConnAdDomain;
-        private System.Windows.Forms.Label lblPVSConnAdDomin;
+        private System.Windows.Forms.Label lblPVSConnAdDomain;
         private System.Windows.Forms.Label lblPVSConnInstructions;
         private System.Windows.Forms.PictureBox pbPVSConnActivityIndicator;
         private System.ComponentModel.BackgroundWorker bgwPVSConnect;

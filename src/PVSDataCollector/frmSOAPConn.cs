@@ -442,7 +442,7 @@ namespace PVSDataCollector
 
         }
 
-        private void btnDBCOnnCancel_Click(object sender, EventArgs e)
+        private void btnDBConnCancel_Click(object sender, EventArgs e)
         {
             //Close form and return to main page
             Close();
@@ -468,7 +468,7 @@ namespace PVSDataCollector
 
             if (!bgwPVSConnect.IsBusy)
             {
-                btnDBCOnnCancel.Enabled = false;
+                btnDBConnCancel.Enabled = false;
                 //Run PVS subroutie
                 bgwPVSConnect.RunWorkerAsync();
             }
@@ -486,9 +486,6 @@ namespace PVSDataCollector
         {
             //Create a event trace that contains the stack frame  
             System.Diagnostics.StackTrace pvs_method = new System.Diagnostics.StackTrace(0, true);
-            // The frame is not used afterwards. Log lines take the method name from
-            // pvs_method.GetFrame(0) instead.
-            System.Diagnostics.StackFrame pvs_frame = new System.Diagnostics.StackFrame();
 
             //Hide elements not used during SOAP Connection, and read the credentials on the form's thread
             string pvsAdmin = null, pvsPassword = null, pvsDomain = null;
@@ -605,7 +602,7 @@ namespace PVSDataCollector
             //FARM
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn farmMapi = pvs_proxy.ExecuteGet("farm", null, null, true, null, out KeyValuePair<string, string>[][] farmResourses);
+            SoapServer.MapiReturn farmMapi = pvs_proxy.ExecuteGet("farm", null, null, true, null, out KeyValuePair<string, string>[][] farmResources);
             // A returnCode of 0 is the only case treated as success. In that case the rows are
             // written to the .tmp file.
             if (farmMapi.returnCode == 0)
@@ -619,7 +616,7 @@ namespace PVSDataCollector
                     // The columns come from the first row's keys only. Later rows are written in
                     // their own key order, so they line up under the header only if the server
                     // returns the same keys in the same order.
-                    foreach (KeyValuePair<string, string>[] farmRow in farmResourses)
+                    foreach (KeyValuePair<string, string>[] farmRow in farmResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -660,8 +657,8 @@ namespace PVSDataCollector
             //ADDOMAIN
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn addomaiMapi = pvs_proxy.ExecuteGet("addomains", null, null, true, null, out KeyValuePair<string, string>[][] addomainResourses);
-            if (addomaiMapi.returnCode == 0)
+            SoapServer.MapiReturn addomainMapi = pvs_proxy.ExecuteGet("addomains", null, null, true, null, out KeyValuePair<string, string>[][] addomainResources);
+            if (addomainMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line. Without the reset, row_count
                 // would still be nonzero from the farm table and no header would be written.
@@ -670,7 +667,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering AD Domain Information and creating ." + GlobalSOAPStringsClass.g_addomain_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] addomainRow in addomainResourses)
+                    foreach (KeyValuePair<string, string>[] addomainRow in addomainResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -707,7 +704,7 @@ namespace PVSDataCollector
             //COLLECTION
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn collectionMapi = pvs_proxy.ExecuteGet("collection", null, null, true, null, out KeyValuePair<string, string>[][] collectionResourses);
+            SoapServer.MapiReturn collectionMapi = pvs_proxy.ExecuteGet("collection", null, null, true, null, out KeyValuePair<string, string>[][] collectionResources);
             if (collectionMapi.returnCode == 0)
             {
 
@@ -717,7 +714,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Collection information and creating ." + GlobalSOAPStringsClass.g_collection_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] collectionRow in collectionResourses)
+                    foreach (KeyValuePair<string, string>[] collectionRow in collectionResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -756,7 +753,7 @@ namespace PVSDataCollector
             //DEVICEINFO
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn deviceinfoMapi = pvs_proxy.ExecuteGet("deviceinfo", null, null, true, null, out KeyValuePair<string, string>[][] deviceinfoResourses);
+            SoapServer.MapiReturn deviceinfoMapi = pvs_proxy.ExecuteGet("deviceinfo", null, null, true, null, out KeyValuePair<string, string>[][] deviceinfoResources);
             if (deviceinfoMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -765,7 +762,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Device Information and creating ." + GlobalSOAPStringsClass.g_deviceinfo_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] deviceinfoRow in deviceinfoResourses)
+                    foreach (KeyValuePair<string, string>[] deviceinfoRow in deviceinfoResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -805,7 +802,7 @@ namespace PVSDataCollector
             //DEVICESTATUS
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn devicestatusMapi = pvs_proxy.ExecuteGet("devicestatus", null, null, true, null, out KeyValuePair<string, string>[][] devicestatusResourses);
+            SoapServer.MapiReturn devicestatusMapi = pvs_proxy.ExecuteGet("devicestatus", null, null, true, null, out KeyValuePair<string, string>[][] devicestatusResources);
             if (devicestatusMapi.returnCode == 0)
             {
                 using (StreamWriter devicestatusFile = new StreamWriter(GlobalSOAPStringsClass.g_devicestatus_tmp))
@@ -816,7 +813,7 @@ namespace PVSDataCollector
                     row_count = 0;
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Device Status Information and creating ." + GlobalSOAPStringsClass.g_devicestatus_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] devicestatusRow in devicestatusResourses)
+                    foreach (KeyValuePair<string, string>[] devicestatusRow in devicestatusResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -852,7 +849,7 @@ namespace PVSDataCollector
             //DISKINFO
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn diskinfoMapi = pvs_proxy.ExecuteGet("diskinfo", null, null, true, null, out KeyValuePair<string, string>[][] diskinfoResourses);
+            SoapServer.MapiReturn diskinfoMapi = pvs_proxy.ExecuteGet("diskinfo", null, null, true, null, out KeyValuePair<string, string>[][] diskinfoResources);
             if (diskinfoMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -862,7 +859,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Disk Information and creating ." + GlobalSOAPStringsClass.g_diskinfo_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] diskinfoRow in diskinfoResourses)
+                    foreach (KeyValuePair<string, string>[] diskinfoRow in diskinfoResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -900,7 +897,7 @@ namespace PVSDataCollector
             //DISKLOCATOR
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn disklocatorMapi = pvs_proxy.ExecuteGet("disklocator", null, null, true, null, out KeyValuePair<string, string>[][] disklocatorResourses);
+            SoapServer.MapiReturn disklocatorMapi = pvs_proxy.ExecuteGet("disklocator", null, null, true, null, out KeyValuePair<string, string>[][] disklocatorResources);
             if (disklocatorMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -909,7 +906,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Disk Locator Information and creating ." + GlobalSOAPStringsClass.g_disklocator_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] disklocatorRow in disklocatorResourses)
+                    foreach (KeyValuePair<string, string>[] disklocatorRow in disklocatorResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -945,7 +942,7 @@ namespace PVSDataCollector
             //SERVER
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn serverMapi = pvs_proxy.ExecuteGet("server", null, null, true, null, out KeyValuePair<string, string>[][] serverResourses);
+            SoapServer.MapiReturn serverMapi = pvs_proxy.ExecuteGet("server", null, null, true, null, out KeyValuePair<string, string>[][] serverResources);
             if (serverMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -954,7 +951,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Server Information and creating ." + GlobalSOAPStringsClass.g_server_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] serverRow in serverResourses)
+                    foreach (KeyValuePair<string, string>[] serverRow in serverResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -991,7 +988,7 @@ namespace PVSDataCollector
             //SERVERINFO
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn serverinfoMapi = pvs_proxy.ExecuteGet("serverinfo", null, null, true, null, out KeyValuePair<string, string>[][] serverinfoResourses);
+            SoapServer.MapiReturn serverinfoMapi = pvs_proxy.ExecuteGet("serverinfo", null, null, true, null, out KeyValuePair<string, string>[][] serverinfoResources);
             if (serverinfoMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -1000,7 +997,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variableserverinfo info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS ServerInfo nformation and creating ." + GlobalSOAPStringsClass.g_serverinfo_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] serverinfoRow in serverinfoResourses)
+                    foreach (KeyValuePair<string, string>[] serverinfoRow in serverinfoResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -1036,7 +1033,7 @@ namespace PVSDataCollector
             //SITE
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn siteMapi = pvs_proxy.ExecuteGet("site", null, null, true, null, out KeyValuePair<string, string>[][] siteResourses);
+            SoapServer.MapiReturn siteMapi = pvs_proxy.ExecuteGet("site", null, null, true, null, out KeyValuePair<string, string>[][] siteResources);
             if (siteMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -1045,7 +1042,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable site info is not written to a new line
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Site Information and creating ." + GlobalSOAPStringsClass.g_site_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] siteRow in siteResourses)
+                    foreach (KeyValuePair<string, string>[] siteRow in siteResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -1081,7 +1078,7 @@ namespace PVSDataCollector
             //SITEVIEW
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn siteviewMapi = pvs_proxy.ExecuteGet("siteview", null, null, true, null, out KeyValuePair<string, string>[][] siteviewResourses);
+            SoapServer.MapiReturn siteviewMapi = pvs_proxy.ExecuteGet("siteview", null, null, true, null, out KeyValuePair<string, string>[][] siteviewResources);
             if (siteviewMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line. In this table row_count counts
@@ -1091,7 +1088,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable siteview info is not written to a new ligne 
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS SiteView Information and creating ." + GlobalSOAPStringsClass.g_siteview_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] siteviewRow in siteviewResourses)
+                    foreach (KeyValuePair<string, string>[] siteviewRow in siteviewResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
@@ -1128,7 +1125,7 @@ namespace PVSDataCollector
             //STORE
             //-----------------------------
             //Dump SOAP data and pass data to StreamWriter and write to file provided
-            SoapServer.MapiReturn storeMapi = pvs_proxy.ExecuteGet("store", null, null, true, null, out KeyValuePair<string, string>[][] storeResourses);
+            SoapServer.MapiReturn storeMapi = pvs_proxy.ExecuteGet("store", null, null, true, null, out KeyValuePair<string, string>[][] storeResources);
             if (storeMapi.returnCode == 0)
             {
                 // Reset so this table writes its own header line.
@@ -1137,7 +1134,7 @@ namespace PVSDataCollector
                 {
                     //Get SOAP info and determine rows, add it to SOAP variable store info is not written to a new ligne 
                     Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + pvs_method.GetFrame(0).GetMethod().ToString() + "Gathering PVS Store Information and creating ." + GlobalSOAPStringsClass.g_store_tmp.ToString());
-                    foreach (KeyValuePair<string, string>[] storeRow in storeResourses)
+                    foreach (KeyValuePair<string, string>[] storeRow in storeResources)
                     {
                         //Construct headers based on variables selected by SOAP
                         if (row_count == 0)
