@@ -64,7 +64,7 @@ namespace PVSDataCollector
             
             // The using block disposes the writer when collection ends. Every write goes through a
             // blocking Invoke, so the writer is only touched by one thread at a time.
-            using (System.IO.StreamWriter g_swSysInfo = new System.IO.StreamWriter(GlobalSystemInfoClass.g_SysInfoRptName))
+            using (System.IO.StreamWriter swSysInfo = new System.IO.StreamWriter(GlobalSystemInfoClass.g_SysInfoRptName))
             {
                 // collect relevant data
 
@@ -85,13 +85,13 @@ namespace PVSDataCollector
                         // queryObj is captured by the delegate. This is only correct because
                         // Invoke is synchronous and finishes before the loop moves on.
                         GlobalSystemInfoClass.g_computerSystemId = (queryObj["SystemSKUNumber"] == null ? "SystemSKUNumber-NOT ON SYSTEM" : queryObj["SystemSKUNumber"].ToString());
-                        g_swSysInfo.WriteLine("SystemSKUNumber," + GlobalSystemInfoClass.g_computerSystemId.ToString()); //write system info to log
+                        swSysInfo.WriteLine("SystemSKUNumber," + GlobalSystemInfoClass.g_computerSystemId.ToString()); //write system info to log
 
                         GlobalSystemInfoClass.g_manufacturer = (queryObj["Manufacturer"] == null ? "Manufacturer-NOT ON SYSTEM" : queryObj["Manufacturer"].ToString());
-                        g_swSysInfo.WriteLine("Manufacturer," + GlobalSystemInfoClass.g_manufacturer.ToString()); //write system info to log
+                        swSysInfo.WriteLine("Manufacturer," + GlobalSystemInfoClass.g_manufacturer.ToString()); //write system info to log
 
                         GlobalSystemInfoClass.g_model = (queryObj["Model"] == null ? "Model-NOT ON SYSTEM" : queryObj["Model"].ToString());
-                        g_swSysInfo.WriteLine("Model," + GlobalSystemInfoClass.g_model.ToString()); //write system info to log
+                        swSysInfo.WriteLine("Model," + GlobalSystemInfoClass.g_model.ToString()); //write system info to log
                     }));
                 }
 
@@ -114,13 +114,13 @@ namespace PVSDataCollector
                             GlobalSystemInfoClass.g_operatingSystem = (queryObj["Caption"] == null ? "Caption-NOT ON SYSTEM" : queryObj["Caption"].ToString());
                             // Trailing spaces are trimmed from the OS caption before it is
                             // written, so the CSV value does not end in blanks.
-                            g_swSysInfo.WriteLine("Caption," + GlobalSystemInfoClass.g_operatingSystem.TrimEnd(' ')); //write system info to log
+                            swSysInfo.WriteLine("Caption," + GlobalSystemInfoClass.g_operatingSystem.TrimEnd(' ')); //write system info to log
 
                             GlobalSystemInfoClass.g_OSBuildNumber = (queryObj["BuildNumber"] == null ? "BuildNumber-NOT ON SYSTEM" : queryObj["BuildNumber"].ToString());
-                            g_swSysInfo.WriteLine("BuildNumber," + GlobalSystemInfoClass.g_OSBuildNumber.ToString()); //write system info to log
+                            swSysInfo.WriteLine("BuildNumber," + GlobalSystemInfoClass.g_OSBuildNumber.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_OSArchitecture = (queryObj["OSArchitecture"] == null ? "OSArchitecture-NOT ON SYSTEM" : queryObj["OSArchitecture"].ToString());
-                            g_swSysInfo.WriteLine("OSArchitecture," + GlobalSystemInfoClass.g_OSArchitecture.ToString()); //write system info to log
+                            swSysInfo.WriteLine("OSArchitecture," + GlobalSystemInfoClass.g_OSArchitecture.ToString()); //write system info to log
                         }));
                     }
                 }
@@ -181,7 +181,7 @@ namespace PVSDataCollector
                             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tGetting domain."); 
 
                             GlobalSystemInfoClass.g_domain = (queryObj["Domain"] == null ? "Domain-NOT ON SYSTEM" : queryObj["Domain"].ToString());
-                            g_swSysInfo.WriteLine("Domain," + GlobalSystemInfoClass.g_domain.ToString()); //write system info to log
+                            swSysInfo.WriteLine("Domain," + GlobalSystemInfoClass.g_domain.ToString()); //write system info to log
                         }));
                     }
                 }
@@ -206,13 +206,13 @@ namespace PVSDataCollector
                         Invoke(new MethodInvoker(delegate
                         {
                             GlobalSystemInfoClass.g_computerName = (queryObj["Name"] == null ? "Name-NOT ON SYSTEM" : queryObj["Name"].ToString());
-                            g_swSysInfo.WriteLine("Name," + GlobalSystemInfoClass.g_computerName.ToString()); //write system info to log
+                            swSysInfo.WriteLine("Name," + GlobalSystemInfoClass.g_computerName.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_primaryOwnerName = (queryObj["PrimaryOwnerName"] == null ? "PrimaryOwnerName-NOT ON SYSTEM" : queryObj["PrimaryOwnerName"].ToString());
-                            g_swSysInfo.WriteLine("PrimaryOwnerName," + GlobalSystemInfoClass.g_primaryOwnerName.ToString()); //write system info to log
+                            swSysInfo.WriteLine("PrimaryOwnerName," + GlobalSystemInfoClass.g_primaryOwnerName.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_domain = (queryObj["Domain"] == null ? "Domain-NOT ON SYSTEM" : queryObj["Domain"].ToString());
-                            g_swSysInfo.WriteLine("Domain," + GlobalSystemInfoClass.g_domain.ToString()); //write system info to log
+                            swSysInfo.WriteLine("Domain," + GlobalSystemInfoClass.g_domain.ToString()); //write system info to log
                         }));
                     }
                 }
@@ -235,13 +235,13 @@ namespace PVSDataCollector
                         Invoke(new MethodInvoker(delegate
                         {
                             GlobalSystemInfoClass.g_OSLanguage = (queryObj["OSLanguage"] == null ? "OSLanguage-NOT ON SYSTEM" : queryObj["OSLanguage"].ToString());
-                            g_swSysInfo.WriteLine("OSLanguage," + GlobalSystemInfoClass.g_OSLanguage.ToString()); //write system info to log
+                            swSysInfo.WriteLine("OSLanguage," + GlobalSystemInfoClass.g_OSLanguage.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_OSServicePackMajorVersion = (queryObj["ServicePackMajorVersion"] == null ? "ServicePackMajorVersion-NOT ON SYSTEM" : queryObj["ServicePackMajorVersion"].ToString());
-                            g_swSysInfo.WriteLine("ServicePackMajorVersion," + GlobalSystemInfoClass.g_OSServicePackMajorVersion.ToString()); //write system info to log
+                            swSysInfo.WriteLine("ServicePackMajorVersion," + GlobalSystemInfoClass.g_OSServicePackMajorVersion.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_OSServicePackMinorVersion = (queryObj["ServicePackMinorVersion"] == null ? "ServicePackMinorVersion-NOT ON SYSTEM" : queryObj["ServicePackMinorVersion"].ToString());
-                            g_swSysInfo.WriteLine("ServicePackMinorVersion," + GlobalSystemInfoClass.g_OSServicePackMinorVersion.ToString()); //write system info to log
+                            swSysInfo.WriteLine("ServicePackMinorVersion," + GlobalSystemInfoClass.g_OSServicePackMinorVersion.ToString()); //write system info to log
                         }));
                     }
                 }
@@ -272,23 +272,23 @@ namespace PVSDataCollector
 
                             // Architecture is written as WMI's numeric code, not a name.
                             GlobalSystemInfoClass.g_CPUArchitecture = (queryObj["Architecture"] == null ? "Architecture-NOT ON SYSTEM" : queryObj["Architecture"].ToString());
-                            g_swSysInfo.WriteLine("CPU Architecture," + GlobalSystemInfoClass.g_CPUArchitecture.ToString()); //write system info to log
+                            swSysInfo.WriteLine("CPU Architecture," + GlobalSystemInfoClass.g_CPUArchitecture.ToString()); //write system info to log
 
                             // MaxClockSpeed is in MHz, for example 2400 for a 2.4 GHz part.
                             GlobalSystemInfoClass.g_CPUClockSpeed = (queryObj["MaxClockSpeed"] == null ? "MaxClockSpeed-NOT ON SYSTEM" : queryObj["MaxClockSpeed"].ToString());
-                            g_swSysInfo.WriteLine("Clock Speed," + GlobalSystemInfoClass.g_CPUClockSpeed.ToString()); //write system info to log
+                            swSysInfo.WriteLine("Clock Speed," + GlobalSystemInfoClass.g_CPUClockSpeed.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_CPUDeviceID = (queryObj["DeviceID"] == null ? "DeviceID-NOT ON SYSTEM" : queryObj["DeviceID"].ToString());
-                            g_swSysInfo.WriteLine("DeviceID," + GlobalSystemInfoClass.g_CPUDeviceID.ToString()); //write system info to log
+                            swSysInfo.WriteLine("DeviceID," + GlobalSystemInfoClass.g_CPUDeviceID.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_CPUName = (queryObj["Name"] == null ? "Name-NOT ON SYSTEM" : queryObj["Name"].ToString());
-                            g_swSysInfo.WriteLine("Name," + GlobalSystemInfoClass.g_CPUName.ToString()); //write system info to log
+                            swSysInfo.WriteLine("Name," + GlobalSystemInfoClass.g_CPUName.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_CPUNumberOfCores = (queryObj["NumberOfCores"] == null ? "NumberOfCores-NOT ON SYSTEM" : queryObj["NumberOfCores"].ToString());
-                            g_swSysInfo.WriteLine("NumberOfCores," + GlobalSystemInfoClass.g_CPUNumberOfCores.ToString()); //write system info to log
+                            swSysInfo.WriteLine("NumberOfCores," + GlobalSystemInfoClass.g_CPUNumberOfCores.ToString()); //write system info to log
 
                             GlobalSystemInfoClass.g_CPUNumberOfLogicalProcessors = (queryObj["NumberOfLogicalProcessors"] == null ? "NumberOfLogicalProcessors-NOT ON SYSTEM" : queryObj["NumberOfLogicalProcessors"].ToString());
-                            g_swSysInfo.WriteLine("NumberOfLogicalProcessors," + GlobalSystemInfoClass.g_CPUNumberOfLogicalProcessors.ToString()); //write system info to log
+                            swSysInfo.WriteLine("NumberOfLogicalProcessors," + GlobalSystemInfoClass.g_CPUNumberOfLogicalProcessors.ToString()); //write system info to log
                         }));
                     }
                 }
@@ -316,7 +316,7 @@ namespace PVSDataCollector
                             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tGetting BIOS information."); 
 
                             GlobalSystemInfoClass.g_BIOSVersion = (queryObj["Version"] == null ? "Version-NOT ON SYSTEM" : queryObj["Version"].ToString());
-                            g_swSysInfo.WriteLine("BIOS Version" + "," + GlobalSystemInfoClass.g_BIOSVersion.ToString()); //write system info to log
+                            swSysInfo.WriteLine("BIOS Version" + "," + GlobalSystemInfoClass.g_BIOSVersion.ToString()); //write system info to log
 
                             //write a debugview message
                             Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tFinished collecting System Information."); 
@@ -344,8 +344,8 @@ namespace PVSDataCollector
                 {
                     Invoke(new MethodInvoker(delegate
                     {
-                        g_swSysInfo.Close();
-                        g_swSysInfo.Dispose();
+                        swSysInfo.Close();
+                        swSysInfo.Dispose();
                     }));
 
                 } // if (nic == null || nic.Length < 1)
@@ -381,10 +381,10 @@ namespace PVSDataCollector
                         Trace.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + st.GetFrame(0).GetMethod().ToString() + "\tGetting interface information for " + adapter.Description); 
 
                         // write information about the adapter to the connection info log
-                        g_swSysInfo.WriteLine("Network Card Name," + adapter.Description.ToString()); 
-                        g_swSysInfo.WriteLine("Network Card Type," + adapter.NetworkInterfaceType.ToString()); 
+                        swSysInfo.WriteLine("Network Card Name," + adapter.Description.ToString()); 
+                        swSysInfo.WriteLine("Network Card Type," + adapter.NetworkInterfaceType.ToString()); 
                         // Speed is in bits per second, for example 1000000000 for a 1 Gbps link.
-                        g_swSysInfo.WriteLine("Network Card Speed," + adapter.Speed.ToString()); 
+                        swSysInfo.WriteLine("Network Card Speed," + adapter.Speed.ToString()); 
                     }));
 
                     // get info for ip address
@@ -396,12 +396,12 @@ namespace PVSDataCollector
                             if (ipAddr.Address.ToString().Contains(":"))
                             {
                                 // handle environments that have adapters with IPv6 address configured
-                                g_swSysInfo.WriteLine("IPV6 Address," + ipAddr.Address.ToString());
+                                swSysInfo.WriteLine("IPV6 Address," + ipAddr.Address.ToString());
                             } // if (ipAddr.Address.ToString().Contains(":"))
                             else
                             {
                                 // handle IPv4 address
-                                g_swSysInfo.WriteLine("IPV4 Address," + ipAddr.Address.ToString());
+                                swSysInfo.WriteLine("IPV4 Address," + ipAddr.Address.ToString());
                             } // else
                         }));
 
@@ -417,12 +417,12 @@ namespace PVSDataCollector
                             if (uni.Address.ToString().Contains(":"))
                             {
                                 // write IPv6subnet info to sys info file
-                                g_swSysInfo.WriteLine("IPV6 Subnet Mask," + uni.PrefixLength);
+                                swSysInfo.WriteLine("IPV6 Subnet Mask," + uni.PrefixLength);
                             }
                             else
                             {
                                 // write the IPv4 subnet info to the sys info file
-                                g_swSysInfo.WriteLine("IPV4 Subnet Mask," + IPAddress.Parse(uni.IPv4Mask.ToString()).ToString()
+                                swSysInfo.WriteLine("IPV4 Subnet Mask," + IPAddress.Parse(uni.IPv4Mask.ToString()).ToString()
                                      );
                             } // else
                         }));
@@ -437,7 +437,7 @@ namespace PVSDataCollector
                         {
                             // Zero or more gateway rows are written per adapter. An adapter with
                             // no gateway gets none.
-                            g_swSysInfo.WriteLine("Gateway Address," + gatewayAddr.Address.ToString());
+                            swSysInfo.WriteLine("Gateway Address," + gatewayAddr.Address.ToString());
                         }));
 
                     } // foreach (GatewayIPAddressInformation gatewayAddr in adapter.GetIPProperties().GatewayAddresses)
@@ -457,7 +457,7 @@ namespace PVSDataCollector
                         Invoke(new MethodInvoker(delegate
                         {
                                 // write the DNS address to the sys info file
-                            g_swSysInfo.WriteLine("DNS Server Address," + dns.ToString());
+                            swSysInfo.WriteLine("DNS Server Address," + dns.ToString());
                         }));
                     
                     } // foreach (IPAddress dns in dnsAddresses)
@@ -469,12 +469,12 @@ namespace PVSDataCollector
                         Invoke(new MethodInvoker(delegate
                         {
                                 // write the DHCP address to the sys info file
-                            g_swSysInfo.WriteLine("DHCP Server Address," + dhcp.ToString());
+                            swSysInfo.WriteLine("DHCP Server Address," + dhcp.ToString());
                         }));
                     
                     } // foreach (IPAddress dhcp in dhcpServers)
                 } // foreach (NetworkInterface adapter in nic)
-            } // using (g_swSysInfo)
+            } // using (swSysInfo)
         }
 
         /// <summary>
